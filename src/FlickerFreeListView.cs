@@ -35,7 +35,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 		    {
 			    this.parent = parent;
 			    // Get handle of headercontrol and assign for WndProc
-			    IntPtr hHeader = Win32.SendMessage(parent.Handle, (int)Win32.Msgs.LVM_GETHEADER, IntPtr.Zero, IntPtr.Zero);
+			    IntPtr hHeader = Win32.SendMessage(parent.Handle, (int)Win32.LM.LVM_GETHEADER, IntPtr.Zero, IntPtr.Zero);
 			    // The header's messages are routed through this NativeWindow's WndProc from here
 			    // on.
 			    this.AssignHandle(hHeader);
@@ -484,7 +484,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 	    private void SetHeaderImageList()
 	    {
 		    IntPtr hHeader = hdrCtrl.Handle;
-		    Win32.SendMessage(hHeader, (int)Win32.Msgs.HDM_SETIMAGELIST, IntPtr.Zero, this.imageList.Handle);
+		    Win32.SendMessage(hHeader, (int)Win32.HM.HDM_SETIMAGELIST, IntPtr.Zero, this.imageList.Handle);
 	    }
 
 	    private void SetHeaderSortImage(int columnIndex)
@@ -499,10 +499,10 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 			    Win32.ITEM_HD hditem = new Win32.ITEM_HD();
 			    // Under version 6 only the format is fetched and set. Without it, the image index
 			    // is handled too, because the arrow is an image-list entry.
-			    hditem.hdi_mask = (int)Win32.HeaderItemFlags.HDI_FORMAT 	// The fmt member is valid
-				    | (isComctrlV6 ? 0 : (int)Win32.HeaderItemFlags.HDI_IMAGE); // The iImage member is valid
+			    hditem.hdi_mask = (int)Win32.HEADER_ITEM.HI_FORMAT 	// The fmt member is valid
+				    | (isComctrlV6 ? 0 : (int)Win32.HEADER_ITEM.HI_IMAGE); // The iImage member is valid
 
-			    Win32.SendMessage(hHeader, (int)Win32.Msgs.HDM_GETITEM, i, ref hditem);
+			    Win32.SendMessage(hHeader, (int)Win32.HM.HDM_GETITEM, i, ref hditem);
 
 			    // Set the selected column header icon
 			    if(i == columnIndex)
@@ -510,12 +510,12 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 				    if(isComctrlV6)
 				    {
 					    // Vista + Win2008+ : Supports arrows on the right - XP/2003 not
-					    hditem.hdi_fmt &= ~ ((int)Win32.HeaderItemFlags.HDF_SORTDOWN
-						    | (int)Win32.HeaderItemFlags.HDF_SORTUP);
+					    hditem.hdi_fmt &= ~ ((int)Win32.HEADER_FORMAT.HF_SORTDOWN
+						    | (int)Win32.HEADER_FORMAT.HF_SORTUP);
 
 					    hditem.hdi_fmt |= (sortDescending
-						    ? (int)Win32.HeaderItemFlags.HDF_SORTDOWN
-						    : (int)Win32.HeaderItemFlags.HDF_SORTUP);
+						    ? (int)Win32.HEADER_FORMAT.HF_SORTDOWN
+						    : (int)Win32.HEADER_FORMAT.HF_SORTUP);
 				    }
 				    else
 				    {
@@ -523,8 +523,8 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 					    {
 						    Win32.DeleteObject(hditem.hdi_hbm);
 					    }
-					    hditem.hdi_fmt |= (int)Win32.HeaderItemFlags.HDF_IMAGE
-						    | (int)Win32.HeaderItemFlags.HDF_BITMAP_ON_RIGHT;
+					    hditem.hdi_fmt |= (int)Win32.HEADER_FORMAT.HF_IMAGE
+						    | (int)Win32.HEADER_FORMAT.HF_BITMAP_ON_RIGHT;
 					    // Image index 0 is the up arrow and 1 is the down arrow, matching the key
 					    // names set in InitializeComponent.
 					    hditem.hdi_iImage = (sortDescending ? 1 : 0);
@@ -532,8 +532,8 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 			    }
 			    else if(isComctrlV6)
 			    {
-				    hditem.hdi_fmt &= ~ ((int)Win32.HeaderItemFlags.HDF_SORTDOWN
-					    | (int)Win32.HeaderItemFlags.HDF_SORTUP);
+				    hditem.hdi_fmt &= ~ ((int)Win32.HEADER_FORMAT.HF_SORTDOWN
+					    | (int)Win32.HEADER_FORMAT.HF_SORTUP);
 			    }
 			    else
 			    {
@@ -544,12 +544,12 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 
 				    // HDI_IMAGE is removed from the mask so that HDM_SETITEM leaves the image
 				    // index of non-sorted columns untouched while their image flags are cleared.
-				    hditem.hdi_mask &= ~((int)Win32.HeaderItemFlags.HDI_IMAGE);
-				    hditem.hdi_fmt &= ~((int)Win32.HeaderItemFlags.HDF_IMAGE
-					    | (int)Win32.HeaderItemFlags.HDF_BITMAP_ON_RIGHT);
+				    hditem.hdi_mask &= ~((int)Win32.HEADER_ITEM.HI_IMAGE);
+				    hditem.hdi_fmt &= ~((int)Win32.HEADER_FORMAT.HF_IMAGE
+					    | (int)Win32.HEADER_FORMAT.HF_BITMAP_ON_RIGHT);
 			    }
 
-			    Win32.SendMessage(hHeader, (int)Win32.Msgs.HDM_SETITEM, i, ref hditem);
+			    Win32.SendMessage(hHeader, (int)Win32.HM.HDM_SETITEM, i, ref hditem);
 		    }
 	    }
 

@@ -45,7 +45,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 			//
 			// Add border to ListView
 			//
-			ControlBorder cb = new ControlBorder(lvwErrDistrib, ControlBorder.BorderStyle.Middle);
+			ControlBorder cb = new ControlBorder(lvwErrDistrib, ControlBorder.BorderStyles.Middle);
 			// The border control is docked to fill panel2 around the list.
 			this.panel2.Controls.Add(cb);
 			cb.Dock = DockStyle.Fill;

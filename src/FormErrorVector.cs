@@ -48,7 +48,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 			//
 			// Add border to ListView
 			//
-			ControlBorder cb = new ControlBorder(lvwErrVector, ControlBorder.BorderStyle.Middle);
+			ControlBorder cb = new ControlBorder(lvwErrVector, ControlBorder.BorderStyles.Middle);
 			this.panel2.Controls.Add(cb);
 			cb.Dock = DockStyle.Fill;
 		}

@@ -6,13 +6,11 @@ using System.Windows.Forms;
 using System.Drawing;
 using System.Drawing.Printing;
 using Belnelia.SupplyChain.DotNet.Util;
-using MagicLibrary;
-using Belnelia.SupplyChain.PIMS.MDMLOLEDB.MargProxy;
 using PimsDoctor.Properties;
 
 namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 {
-	public class FormKpiLegacy : PimsDoctor.FormChild
+	public class FormKpiLegacy : FormChild
 	{
 		protected System.Type[]		columnTypeArr; //used in auto sorting
 		protected ArrayList kpiValues;
@@ -25,7 +23,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 
 		#region Windows Controls
 
-		protected MagicLibrary.FlickerFreeListView lvwKPIs;
+		protected FlickerFreeListView lvwKPIs;
 
 		#endregion 
 
@@ -59,7 +57,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 		private void InitializeComponent()
 		{
 			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager( typeof( FormKpiLegacy ) );
-			this.lvwKPIs = new MagicLibrary.FlickerFreeListView();
+			this.lvwKPIs = new FlickerFreeListView();
 			this.SuspendLayout();
 			// 
 			// lvwKPIs
@@ -437,7 +435,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 		{
 			// A new comparer is set on every header click; columnTypeArr comes from the last
 			// populate, so its types must match the current columns.
-			lvwKPIs.ListViewItemSorter = new MagicLibrary.ListViewItemComparer(columnTypeArr, lvwKPIs.SortDescending, e.Column);
+			lvwKPIs.ListViewItemSorter = new ListViewItemComparer(columnTypeArr, lvwKPIs.SortDescending, e.Column);
 		}
 
 		private void FormKpiLegacy_Load(object sender, System.EventArgs e)

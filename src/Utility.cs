@@ -20,6 +20,15 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 		private const int			WM_PAINT = 0x0F;
 		private const int			WM_PRINTCLIENT = 0x318;
 
+		/// <summary>
+		/// Border widths a child form can ask for.
+		/// </summary>
+		public enum BorderStyles
+		{
+			DEFAULT = 1,
+			Middle = 2
+		}
+
 		public ControlBorder()
 		{
 		}
@@ -29,6 +38,10 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 		}
 
 		public ControlBorder(Control control, int borderWidth)	: base(control, borderWidth)
+		{
+		}
+
+		public ControlBorder(Control control, BorderStyles borderStyle)	: base(control, (int)borderStyle)
 		{
 		}
 

@@ -1,5 +1,4 @@
 using System.Data;
-using Belnelia.SP;
 using AspenPimsDataSource;
 
 namespace Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource

@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using Belnelia.SP;
 using AspenPimsDataSource;
 
 namespace Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource

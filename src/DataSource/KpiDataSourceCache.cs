@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Data;
 using System.Windows.Forms;
-using Belnelia.SP;
 using AspenPimsDataSource;
 using Belnelia.SupplyChain.PIMS.PimsDoctor;
 

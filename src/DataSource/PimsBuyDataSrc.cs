@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Data;
-using Belnelia.SP;
 
 namespace Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource
 {

@@ -1,5 +1,4 @@
 using System.Data;
-using Belnelia.SP;
 
 namespace Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource
 {

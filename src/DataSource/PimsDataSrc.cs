@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Data;
-using Belnelia.SP;
 
 
 namespace Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource

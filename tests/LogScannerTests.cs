@@ -1,0 +1,82 @@
+using System;
+using System.Collections;
+using System.Data;
+using System.IO;
+using Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource;
+using Xunit;
+
+namespace Belnelia.SupplyChain.PIMS.PimsDoctor.Tests
+{
+	public class LogScannerTests : IDisposable
+	{
+		private readonly string folder = Path.Combine(Path.GetTempPath(), "pimsdoctor-" + Guid.NewGuid().ToString("N"));
+
+		public LogScannerTests()
+		{
+			Directory.CreateDirectory(folder);
+		}
+
+		public void Dispose()
+		{
+			Directory.Delete(folder, true);
+		}
+
+		private void Write(string name, params string[] lines)
+		{
+			File.WriteAllText(Path.Combine(folder, name), string.Join("\r\n", lines) + "\r\n");
+		}
+
+		private static Hashtable Cases(params int[] ids)
+		{
+			Hashtable cases = new Hashtable();
+			foreach (int id in ids)
+			{
+				cases.Add(id, id.ToString());
+			}
+			return cases;
+		}
+
+		[Fact]
+		public void WarnScannerReadsOneFilePerCase()
+		{
+			Write("x01.warn", "Fixed Multi-Path STREAM01 & STREAM02 for Distribution ABC to DEF");
+			Write("x02.warn", "nothing to say");
+			WarnLogScanner scanner = new WarnLogScanner(folder, "x.warn", new[] { 1, 2 });
+
+			scanner.CreateDataSource();
+			scanner.LoadData(null, null, null, Cases(1, 2));
+
+			DataView view = scanner.MultiPathView;
+			Assert.Equal(2, view.Count);
+			view.Sort = "CaseID";
+			Assert.Equal((int)KPILevel.Yellow, view[0]["Result"]);
+			Assert.Contains("STREAM01", (string)view[0]["Message"]);
+			Assert.Equal((int)KPILevel.Green, view[1]["Result"]);
+		}
+
+		[Fact]
+		public void LpScannerFlagsPropertiesInTheLastPassAndLargeDistributions()
+		{
+			Write("lp.log",
+				"BUILDING RECURSION DATA FOR PASS 1",
+				"CHANGE TO ABC IN SUL LIMITED BY MIN PROPERTY VALUE",
+				"RECURSION NO.  1   CASE:  1",
+				"BUILDING RECURSION DATA FOR PASS 2",
+				"CHANGE TO DEF IN SUL LIMITED BY MAX PROPERTY VALUE",
+				"DISTRIBUTION XYZ TO UVW VALUE 1.75 EXCEEDS 1.00",
+				"RECURSION NO.  2   CASE:  1",
+				"BUILDING RECURSION DATA FOR PASS 1",
+				"DISTRIBUTION XYZ TO UVW VALUE 1.05 EXCEEDS 1.00",
+				"RECURSION NO.  1   CASE:  2");
+			LpOptimizerLogScanner scanner = new LpOptimizerLogScanner(folder, "lp.log", NodeType.StandardModel, false);
+			scanner.BuildIndex();
+			scanner.ErrDistribFilter = 1.5;
+
+			string[][] errors = scanner.ScanForError(1);
+
+			Assert.Equal(2, errors.Length);
+			Assert.Equal(new[] { "1", "PROPERTYATMINMAX" }, errors[0]);
+			Assert.Equal(new[] { "1", "ERRORDISTRIBUTION" }, errors[1]);
+		}
+	}
+}
