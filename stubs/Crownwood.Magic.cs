@@ -28,8 +28,10 @@ namespace Crownwood.Magic.Common
 			ImageList images = new ImageList();
 			images.ImageSize = imageSize;
 			using (Stream stream = type.Assembly.GetManifestResourceStream(resourceName))
-			using (Bitmap strip = new Bitmap(stream))
+			using (Bitmap resource = new Bitmap(stream))
 			{
+				// The image list reads the strip later, so it gets a copy that outlives the stream.
+				Bitmap strip = new Bitmap(resource);
 				images.TransparentColor = strip.GetPixel(transparentPixel.X, transparentPixel.Y);
 				images.Images.AddStrip(strip);
 			}
@@ -291,6 +293,11 @@ namespace Crownwood.Magic.Docking
 		}
 
 		public Zone ParentZone { get; private set; }
+
+		/// <summary>
+		/// Whether the pane is shown; Visible also says whether the form is.
+		/// </summary>
+		internal bool Shown { get; set; }
 	}
 
 	/// <summary>
@@ -301,9 +308,9 @@ namespace Crownwood.Magic.Docking
 		protected override void OnLayout(LayoutEventArgs levent)
 		{
 			ArrayList shown = new ArrayList();
-			foreach (Control window in Controls)
+			foreach (WindowContent window in Controls)
 			{
-				if (window.Visible)
+				if (window.Shown)
 				{
 					shown.Insert(0, window);
 				}
@@ -320,9 +327,10 @@ namespace Crownwood.Magic.Docking
 		internal void UpdateVisible()
 		{
 			bool any = false;
-			foreach (Control window in Controls)
+			foreach (WindowContent window in Controls)
 			{
-				any |= window.Visible;
+				window.Visible = window.Shown;
+				any |= window.Shown;
 			}
 			Visible = any;
 			PerformLayout();
@@ -367,11 +375,16 @@ namespace Crownwood.Magic.Docking
 				zone.Dock = DockStyle.Bottom;
 				zone.Height = content.DisplaySize.Height;
 			}
+			// Docked after the outer control and the zones before it, and before a control that
+			// fills the form (the MDI client), which takes what the zones leave.
 			container.Controls.Add(zone);
-			// Docked after the outer control, so that the outer control stays outside the zones.
-			if (OuterControl != null)
+			zone.BringToFront();
+			foreach (Control control in container.Controls)
 			{
-				container.Controls.SetChildIndex(zone, container.Controls.GetChildIndex(OuterControl));
+				if (control.Dock == DockStyle.Fill)
+				{
+					control.BringToFront();
+				}
 			}
 			AddContentToZone(content, zone, 0);
 			return content.Window;
@@ -380,6 +393,7 @@ namespace Crownwood.Magic.Docking
 		public void AddContentToZone(Content content, Zone zone, int index)
 		{
 			content.Window = new WindowContent(this, content, zone);
+			content.Window.Shown = true;
 			zone.Controls.Add(content.Window);
 			zone.Controls.SetChildIndex(content.Window, zone.Controls.Count - 1 - index);
 			zone.UpdateVisible();
@@ -387,7 +401,7 @@ namespace Crownwood.Magic.Docking
 
 		public void ShowContent(Content content)
 		{
-			content.Window.Visible = true;
+			content.Window.Shown = true;
 			content.Window.ParentZone.UpdateVisible();
 			if (ContentShown != null)
 			{
@@ -397,7 +411,7 @@ namespace Crownwood.Magic.Docking
 
 		public void HideContent(Content content)
 		{
-			content.Window.Visible = false;
+			content.Window.Shown = false;
 			content.Window.ParentZone.UpdateVisible();
 			if (ContentHidden != null)
 			{
@@ -415,6 +429,12 @@ namespace Crownwood.Magic.Controls
 	public class BorderForControl : Control
 	{
 		protected int _borderWidth = 2;
+
+		// Every double-buffered control of PimsDoctor sits in a border, so its paints end here.
+		static BorderForControl()
+		{
+			PaintDone.Register();
+		}
 
 		public BorderForControl()
 		{
