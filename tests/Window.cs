@@ -1,0 +1,176 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using Mono.Data.Sqlite;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Belnelia.SupplyChain.PIMS.PimsDoctor.Tests
+{
+	/// <summary>
+	/// Starts the doctor window as the host does, on a results database and model folder that a
+	/// test writes, and reaches into it on its own thread.
+	/// </summary>
+	public sealed class Window : IDisposable
+	{
+		private class Doctor : PimsDoctor
+		{
+			public FormMain Form { get { return mForm; } }
+		}
+
+		private readonly Doctor doctor = new Doctor();
+		private readonly ManualResetEvent loaded = new ManualResetEvent(false);
+		public readonly string ModelPath = Path.Combine(Path.GetTempPath(), "pimsdoctor-" + Guid.NewGuid().ToString("N"));
+		public readonly List<string> HostCalls = new List<string>();
+		public string PdistXml = "";
+
+		/// <summary>
+		/// rows: INSERT statements run after the schema of the sample database.
+		/// </summary>
+		public Window(string rows, Action<PimsDoctor> setUp = null)
+		{
+			Directory.CreateDirectory(ModelPath);
+			File.WriteAllText(Path.Combine(ModelPath, "lp.log"), "");
+			string schema = string.Join("\n", File.ReadAllLines(Path.Combine(RepositoryFolder(), "stubs", "sample", "results.sql"))
+				.Where(line => line.StartsWith("CREATE TABLE")));
+			string database = Path.Combine(ModelPath, "results.db");
+			using (SqliteConnection connection = new SqliteConnection("Data Source=" + database))
+			{
+				connection.Open();
+				new SqliteCommand(schema + "\n" + rows, connection).ExecuteNonQuery();
+			}
+
+			doctor.ConnectionString = "Data Source=" + database;
+			doctor.ModelPath = ModelPath;
+			doctor.LpOptimizerLog = "lp.log";
+			doctor.WarnLog = "x.warn";
+			doctor.SetCurrentCase += delegate(out uint currentCase) { currentCase = 1; HostCalls.Add("SetCurrentCase"); loaded.Set(); };
+			doctor.GetPDIST += delegate(ref string xml) { xml = PdistXml; HostCalls.Add("GetPDIST"); };
+			doctor.OpenSolutionStatusWindow += delegate(uint old, out uint handle) { handle = old + 7; HostCalls.Add("OpenSolutionStatusWindow " + old); };
+			doctor.OpenInfeasibilityWindow += delegate(uint old, out uint handle) { handle = old + 5; HostCalls.Add("OpenInfeasibilityWindow " + old); };
+			if (setUp != null)
+			{
+				setUp(doctor);
+			}
+			doctor.Show();
+			Assert(loaded.WaitOne(TimeSpan.FromSeconds(60)), "the window did not load");
+			loaded.Reset();
+		}
+
+		public FormMain Form { get { return doctor.Form; } }
+
+		/// <summary>
+		/// Runs on the window's thread.
+		/// </summary>
+		public T Ui<T>(Func<T> function)
+		{
+			return (T)Form.Invoke(function);
+		}
+
+		public void Ui(Action action)
+		{
+			Form.Invoke(action);
+		}
+
+		/// <summary>
+		/// A control of the main window by its name; call on the window's thread.
+		/// </summary>
+		public T Find<T>(string name) where T : Control
+		{
+			return (T)Form.Controls.Find(name, true).Single();
+		}
+
+		/// <summary>
+		/// Selects a node of the diagnostic tree, as a click does, and returns the child window
+		/// it opened.
+		/// </summary>
+		public FormChild Select(string nodeText)
+		{
+			return Ui(() =>
+			{
+				TreeView tree = Find<TreeView>("tvwDiagnostic");
+				tree.SelectedNode = null;
+				tree.SelectedNode = AllNodes(tree.Nodes).First(node => node.Text == nodeText);
+				return Form.ActiveMdiChild as FormChild;
+			});
+		}
+
+		/// <summary>
+		/// Presses Apply and waits until the window has applied the filter.
+		/// </summary>
+		public void Apply()
+		{
+			Ui(() => Find<Button>("btnApply").PerformClick());
+		}
+
+		/// <summary>
+		/// The rows of the child window's list: the texts of each row's cells.
+		/// </summary>
+		public string[][] Rows(Form child)
+		{
+			return Ui(() => child.Controls.Find("", true).OfType<ListView>().Concat(AllListViews(child)).First().Items
+				.Cast<ListViewItem>().Select(item => item.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(cell => cell.Text).ToArray()).ToArray());
+		}
+
+		public static IEnumerable<ListView> AllListViews(Control control)
+		{
+			foreach (Control child in control.Controls)
+			{
+				if (child is ListView)
+				{
+					yield return (ListView)child;
+				}
+				foreach (ListView list in AllListViews(child))
+				{
+					yield return list;
+				}
+			}
+		}
+
+		public static IEnumerable<TreeNode> AllNodes(TreeNodeCollection nodes)
+		{
+			foreach (TreeNode node in nodes)
+			{
+				yield return node;
+				foreach (TreeNode child in AllNodes(node.Nodes))
+				{
+					yield return child;
+				}
+			}
+		}
+
+		public void Dispose()
+		{
+			doctor.Dispose();
+			Thread.Sleep(200);
+			try
+			{
+				Directory.Delete(ModelPath, true);
+			}
+			catch (IOException)
+			{
+			}
+		}
+
+		private static void Assert(bool condition, string message)
+		{
+			if (!condition)
+			{
+				throw new TimeoutException(message);
+			}
+		}
+
+		public static string RepositoryFolder()
+		{
+			string folder = AppDomain.CurrentDomain.BaseDirectory;
+			while (!Directory.Exists(Path.Combine(folder, "stubs")))
+			{
+				folder = Path.GetDirectoryName(folder.TrimEnd(Path.DirectorySeparatorChar));
+			}
+			return folder;
+		}
+	}
+}
