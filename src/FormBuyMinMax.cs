@@ -419,7 +419,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 						maxChoice = (kpiLevel == KPILevel.Green)? 1:0;
 						fixChoice = (kpiLevel == KPILevel.Yellow)? 1:0;
 						emptyChoice = (kpiLevel == KPILevel.White)? 1:0;
-						statsPercent = 0;
+						statsPercent = double.Parse( marginalValue );
 						if (needPeriodTag)
 						{
 							lvwItem.SubItems.Add(tmpSolnRowView["PeriodID"].ToString());

@@ -452,7 +452,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
                     yellowOccurCountStats = (level == KPILevel.Yellow ? 1 : 0);
                     whiteOccurCountStats = (level == KPILevel.White ? 1 : 0);
 
-                    mvTotal = 0.0;
+                    mvTotal = Double.Parse(mv);
 
                     if (needPeriodTag)
                     {

@@ -2176,7 +2176,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
                     }
                     else if (e.Node.Text.Equals(TreeViewNode.OTHER_PASS_INFEASIBILITY_TEXT))
                     {
-                        childForm = new FormInfeasibility(true);
+                        childForm = new FormInfeasibility(false);
                     }
                     else if (e.Node.Text.Equals(TreeViewNode.SOLUTION_STATUS_TEXT))
                     {

@@ -435,7 +435,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
                             jj_act = result == KPILevel.Green ? 1 : 0;
                             jjj_act = result == KPILevel.Yellow ? 1 : 0;
                             f = result == KPILevel.White ? 1 : 0;
-                            ssum = 0;
+                            ssum = Double.Parse(marginalValue);
                             if (this.needPeriodTag)
                             {
                                 lvwItem.SubItems.Add(drv["PeriodID"].ToString());

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Mono.Data.Sqlite;
@@ -111,8 +112,93 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.Tests
 		/// </summary>
 		public string[][] Rows(Form child)
 		{
-			return Ui(() => child.Controls.Find("", true).OfType<ListView>().Concat(AllListViews(child)).First().Items
+			return Ui(() => AllListViews(child).First().Items
 				.Cast<ListViewItem>().Select(item => item.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(cell => cell.Text).ToArray()).ToArray());
+		}
+
+		/// <summary>
+		/// Checks these cases in the case tree, as clicks do, and unchecks the others.
+		/// </summary>
+		public void CheckCases(params int[] caseIDs)
+		{
+			Ui(() =>
+			{
+				foreach (TreeNode node in Find<TreeView>("tvwCase").Nodes)
+				{
+					node.Checked = caseIDs.Contains((int)node.Tag);
+				}
+			});
+		}
+
+		/// <summary>
+		/// Chooses a command of the menu bar by its path, e.g. "&View", "&Message", "&Red".
+		/// </summary>
+		public void Menu(params string[] path)
+		{
+			Ui(() =>
+			{
+				ToolStripItemCollection items = Form.Controls.OfType<MenuStrip>().Single().Items;
+				ToolStripMenuItem item = null;
+				foreach (string text in path)
+				{
+					item = items.OfType<ToolStripMenuItem>().Single(candidate => candidate.Text == text);
+					items = item.DropDownItems;
+				}
+				item.PerformClick();
+			});
+		}
+
+		/// <summary>
+		/// Runs an action that shows a message box, and returns the box's text once it is closed.
+		/// </summary>
+		public string MessageOf(Action action)
+		{
+			Form.BeginInvoke(action);
+			for (int wait = 0; wait < 300; wait++)
+			{
+				Thread.Sleep(100);
+				string text = Ui(() =>
+				{
+					Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(form => form.GetType().Name == "MessageBoxForm");
+					if (box == null)
+					{
+						return null;
+					}
+					string message = (string)box.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(box);
+					box.Close();
+					return message;
+				});
+				if (text != null)
+				{
+					return text;
+				}
+			}
+			throw new TimeoutException("no message box");
+		}
+
+		/// <summary>
+		/// Clicks a column header of a list.
+		/// </summary>
+		public void ClickColumn(ListView list, int column)
+		{
+			Ui(() => typeof(ListView).GetMethod("OnColumnClick", BindingFlags.Instance | BindingFlags.NonPublic)
+				.Invoke(list, new object[] { new ColumnClickEventArgs(column) }));
+		}
+
+		/// <summary>
+		/// The list of a child window.
+		/// </summary>
+		public ListView List(Form child)
+		{
+			return Ui(() => AllListViews(child).First());
+		}
+
+		/// <summary>
+		/// The colour of each row's result cell.
+		/// </summary>
+		public string[] Colours(Form child, int column)
+		{
+			return Ui(() => AllListViews(child).First().Items.Cast<ListViewItem>().Select(item => item.SubItems[column].BackColor.Name).ToArray());
 		}
 
 		public static IEnumerable<ListView> AllListViews(Control control)
@@ -142,10 +228,30 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.Tests
 			}
 		}
 
+		/// <summary>
+		/// Closes the window as the host does, and waits until it is gone.
+		/// </summary>
+		public void Close()
+		{
+			if (Form.IsDisposed)
+			{
+				return;
+			}
+			doctor.Dispose();
+			for (int wait = 0; wait < 100 && !Form.IsDisposed; wait++)
+			{
+				Thread.Sleep(100);
+			}
+		}
+
+		public string Settings
+		{
+			get { return File.ReadAllText(Path.Combine(ModelPath, "PimsDoctorSettings.xml")); }
+		}
+
 		public void Dispose()
 		{
-			doctor.Dispose();
-			Thread.Sleep(200);
+			Close();
 			try
 			{
 				Directory.Delete(ModelPath, true);
