@@ -124,6 +124,24 @@ INSERT INTO PrPrimalColumn VALUES (2, 2, 1, 1, 'RBAL', 'UL', 2.5), (2, 1, 1, 1, 
 		}
 
 		[Fact]
+		public void UserKpisWithLowerWorseAreBelowTheirLevelAndEqualLevelsAreNeverShown()
+		{
+			using (Window window = new Window(Kpis + @"
+INSERT INTO PrKpi VALUES (2, 1, 1, 7, 'MARGIN', 'MRG', 'Margin', 1000, 500, 4), (2, 2, 1, 7, 'MARGIN', 'MRG', 'Margin', 1000, 500, 4),
+  (2, 1, 1, 8, 'FLAT', 'FLT', 'Flat', 5, 5, 5);
+INSERT INTO PrKpiValue VALUES (2, 1, 1, 1, 7, 800), (2, 2, 1, 1, 7, 400), (2, 1, 1, 1, 8, 9);"))
+			{
+				window.CheckCases(1, 2);
+				window.Apply();
+				// The user defined rows; the OPI rows that the cache lists here too are left aside.
+				string[][] rows = window.Rows(window.Select("User defined")).Where(row => row[0] != "OPI").ToArray();
+				Assert.Equal(new[] { "MRG", "MRG" }, Column(rows, 0));
+				Assert.Equal(new[] { "1", "2-Yellow", "800.0000", "Below", "1000" }, rows[0].Skip(3));
+				Assert.Equal(new[] { "2", "3-Red", "400.0000", "Below", "500" }, rows[1].Skip(3));
+			}
+		}
+
+		[Fact]
 		public void FirstAndOtherPassWindowsShowTheirOwnKpi()
 		{
 			using (Window window = new Window(Kpis))
