@@ -80,8 +80,7 @@ INSERT INTO PrPrimalColumn VALUES (2, 2, 1, 1, 'RBAL', 'UL', 2.5), (2, 1, 1, 1, 
 		{
 			using (Window window = new Window(MinMax))
 			{
-				window.CheckCases(1, 2, 3);
-				window.Apply();
+				window.UseCases(1, 2, 3);
 				FormChild child = window.Select(node);
 				string[][] rows = window.Rows(child);
 				Assert.Equal(new[] { "1", "2", "1", "2" }, Column(rows, 0));
@@ -115,8 +114,7 @@ INSERT INTO PrPrimalColumn VALUES (2, 2, 1, 1, 'RBAL', 'UL', 2.5), (2, 1, 1, 1, 
 		{
 			using (Window window = new Window(Kpis))
 			{
-				window.CheckCases(1, 2);
-				window.Apply();
+				window.UseCases(1, 2);
 				string[][] rows = window.Rows(window.Select("Streams out of balance"));
 				Assert.Equal(new[] { "SOB", "Streams", new DateTime(2026, 2, 7, 9, 0, 0).ToString(), "1", "1-Green", "0.0000", "", "" }, rows[0]);
 				Assert.Equal(new[] { "2", "3-Red", "7.5000", "Above", "5" }, rows[1].Skip(3));
@@ -131,8 +129,7 @@ INSERT INTO PrKpi VALUES (2, 1, 1, 7, 'MARGIN', 'MRG', 'Margin', 1000, 500, 4), 
   (2, 1, 1, 8, 'FLAT', 'FLT', 'Flat', 5, 5, 5);
 INSERT INTO PrKpiValue VALUES (2, 1, 1, 1, 7, 800), (2, 2, 1, 1, 7, 400), (2, 1, 1, 1, 8, 9);"))
 			{
-				window.CheckCases(1, 2);
-				window.Apply();
+				window.UseCases(1, 2);
 				// The user defined rows; the OPI rows that the cache lists here too are left aside.
 				string[][] rows = window.Rows(window.Select("User defined")).Where(row => row[0] != "OPI").ToArray();
 				Assert.Equal(new[] { "MRG", "MRG" }, Column(rows, 0));
@@ -146,8 +143,7 @@ INSERT INTO PrKpiValue VALUES (2, 1, 1, 1, 7, 800), (2, 2, 1, 1, 7, 400), (2, 1,
 		{
 			using (Window window = new Window(Kpis))
 			{
-				window.CheckCases(1, 2);
-				window.Apply();
+				window.UseCases(1, 2);
 				Assert.Equal(new[] { "2-Yellow", "1-Green" }, Column(window.Rows(window.Select("First pass infeasibilities")), 2));
 				Assert.Equal(new[] { "3-Red", "1-Green" }, Column(window.Rows(window.Select("Other pass infeasibilities")), 2));
 			}
@@ -158,8 +154,7 @@ INSERT INTO PrKpiValue VALUES (2, 1, 1, 1, 7, 800), (2, 2, 1, 1, 7, 400), (2, 1,
 		{
 			using (Window window = new Window(Kpis))
 			{
-				window.CheckCases(1, 2, 3);
-				window.Apply();
+				window.UseCases(1, 2, 3);
 				FormChild child = window.Select("Error vectors at bound");
 				Assert.Equal(new[] { "RBAL", "RQUA", "" }, Column(window.Rows(child), 2));
 				Assert.Equal(new[] { "3-Red", "3-Red", "1-Green" }, Column(window.Rows(child), 4));
@@ -185,8 +180,7 @@ INSERT INTO PrKpiValue VALUES (2, 1, 1, 1, 7, 800), (2, 2, 1, 1, 7, 400), (2, 1,
 		{
 			using (Window window = new Window(Kpis))
 			{
-				window.CheckCases(1, 2);
-				window.Apply();
+				window.UseCases(1, 2);
 				FormChild child = window.Select("Streams out of balance");
 				window.Menu("&View", "&Message", "&Red");
 				Assert.Equal(new[] { "1-Green" }, Column(window.Rows(child), 4));
@@ -202,8 +196,7 @@ INSERT INTO PrKpiValue VALUES (2, 1, 1, 1, 7, 800), (2, 2, 1, 1, 7, 400), (2, 1,
 		{
 			using (Window window = new Window(Kpis))
 			{
-				window.CheckCases(1, 2);
-				window.Apply();
+				window.UseCases(1, 2);
 				FormChild child = window.Select("Streams out of balance");
 				window.ClickColumn(window.List(child), 5);
 				Assert.Equal(new[] { "0.0000", "7.5000" }, Column(window.Rows(child), 5));

@@ -26,12 +26,13 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.Tests
 		private readonly ManualResetEvent loaded = new ManualResetEvent(false);
 		public readonly string ModelPath = Path.Combine(Path.GetTempPath(), "pimsdoctor-" + Guid.NewGuid().ToString("N"));
 		public readonly List<string> HostCalls = new List<string>();
+		public readonly List<string> Messages = new List<string>();
 		public string PdistXml = "";
 
 		/// <summary>
 		/// rows: INSERT statements run after the schema of the sample database.
 		/// </summary>
-		public Window(string rows, Action<PimsDoctor> setUp = null)
+		public Window(string rows, Action<Window, PimsDoctor> setUp = null)
 		{
 			Directory.CreateDirectory(ModelPath);
 			File.WriteAllText(Path.Combine(ModelPath, "lp.log"), "");
@@ -54,14 +55,31 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.Tests
 			doctor.OpenInfeasibilityWindow += delegate(uint old, out uint handle) { handle = old + 5; HostCalls.Add("OpenInfeasibilityWindow " + old); };
 			if (setUp != null)
 			{
-				setUp(doctor);
+				setUp(this, doctor);
 			}
 			doctor.Show();
-			Assert(loaded.WaitOne(TimeSpan.FromSeconds(60)), "the window did not load");
+			// Message boxes shown while the window loads are closed and kept in Messages.
+			for (int wait = 0; !loaded.WaitOne(100); wait++)
+			{
+				Assert(wait < 600, "the window did not load");
+				string message = Form != null && Form.IsHandleCreated ? CloseMessageBox() : null;
+				if (message != null)
+				{
+					Messages.Add(message);
+				}
+			}
 			loaded.Reset();
 		}
 
 		public FormMain Form { get { return doctor.Form; } }
+
+		/// <summary>
+		/// Writes a file of the model folder with the host's CRLF line ends.
+		/// </summary>
+		public void Write(string name, params string[] lines)
+		{
+			File.WriteAllText(Path.Combine(ModelPath, name), string.Join("\r\n", lines) + "\r\n");
+		}
 
 		/// <summary>
 		/// Runs on the window's thread.
@@ -100,11 +118,16 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.Tests
 		}
 
 		/// <summary>
-		/// Presses Apply and waits until the window has applied the filter.
+		/// Presses Apply, which a change of the filter has enabled.
 		/// </summary>
 		public void Apply()
 		{
-			Ui(() => Find<Button>("btnApply").PerformClick());
+			Ui(() =>
+			{
+				Button apply = Find<Button>("btnApply");
+				Assert(apply.Enabled, "Apply is not enabled");
+				apply.PerformClick();
+			});
 		}
 
 		/// <summary>
@@ -128,6 +151,18 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.Tests
 					node.Checked = caseIDs.Contains((int)node.Tag);
 				}
 			});
+		}
+
+		/// <summary>
+		/// Checks these cases and presses Apply, where that changed the filter.
+		/// </summary>
+		public void UseCases(params int[] caseIDs)
+		{
+			CheckCases(caseIDs);
+			if (Ui(() => Find<Button>("btnApply").Enabled))
+			{
+				Apply();
+			}
 		}
 
 		/// <summary>
@@ -157,23 +192,28 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.Tests
 			for (int wait = 0; wait < 300; wait++)
 			{
 				Thread.Sleep(100);
-				string text = Ui(() =>
-				{
-					Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(form => form.GetType().Name == "MessageBoxForm");
-					if (box == null)
-					{
-						return null;
-					}
-					string message = (string)box.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(box);
-					box.Close();
-					return message;
-				});
+				string text = CloseMessageBox();
 				if (text != null)
 				{
 					return text;
 				}
 			}
 			throw new TimeoutException("no message box");
+		}
+
+		private string CloseMessageBox()
+		{
+			return Ui(() =>
+			{
+				Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(form => form.GetType().Name == "MessageBoxForm");
+				if (box == null)
+				{
+					return null;
+				}
+				string message = (string)box.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(box);
+				box.Close();
+				return message;
+			});
 		}
 
 		/// <summary>
@@ -265,7 +305,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.Tests
 		{
 			if (!condition)
 			{
-				throw new TimeoutException(message);
+				throw new InvalidOperationException(message);
 			}
 		}
 
