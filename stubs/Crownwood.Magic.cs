@@ -138,7 +138,15 @@ namespace Crownwood.Magic.Menus
 
 		public Shortcut Shortcut
 		{
-			set { menuItem.ShortcutKeys = (Keys)value; }
+			set
+			{
+				menuItem.ShortcutKeys = (Keys)value;
+				// A menu takes up the shortcut of an item when the item is added to it.
+				if (parent != null)
+				{
+					parent.Show();
+				}
+			}
 		}
 
 		public ImageList ImageList

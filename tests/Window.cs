@@ -17,12 +17,12 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.Tests
 	/// </summary>
 	public sealed class Window : IDisposable
 	{
-		private class Doctor : PimsDoctor
+		private class HostedDoctor : PimsDoctor
 		{
 			public FormMain Form { get { return mForm; } }
 		}
 
-		private readonly Doctor doctor = new Doctor();
+		private readonly HostedDoctor doctor = new HostedDoctor();
 		private readonly ManualResetEvent loaded = new ManualResetEvent(false);
 		public readonly string ModelPath = Path.Combine(Path.GetTempPath(), "pimsdoctor-" + Guid.NewGuid().ToString("N"));
 		public readonly List<string> HostCalls = new List<string>();
@@ -32,7 +32,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.Tests
 		/// <summary>
 		/// rows: INSERT statements run after the schema of the sample database.
 		/// </summary>
-		public Window(string rows, Action<Window, PimsDoctor> setUp = null)
+		public Window(string rows, Action<Window, PimsDoctor> setUp = null, bool frame = false)
 		{
 			Directory.CreateDirectory(ModelPath);
 			File.WriteAllText(Path.Combine(ModelPath, "lp.log"), "");
@@ -53,11 +53,27 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.Tests
 			doctor.GetPDIST += delegate(ref string xml) { xml = PdistXml; HostCalls.Add("GetPDIST"); };
 			doctor.OpenSolutionStatusWindow += delegate(uint old, out uint handle) { handle = old + 7; HostCalls.Add("OpenSolutionStatusWindow " + old); };
 			doctor.OpenInfeasibilityWindow += delegate(uint old, out uint handle) { handle = old + 5; HostCalls.Add("OpenInfeasibilityWindow " + old); };
+			doctor.UIReady += delegate { HostCalls.Add("UIReady"); };
 			if (setUp != null)
 			{
 				setUp(this, doctor);
 			}
-			doctor.Show();
+			if (frame)
+			{
+				// The host shows a window of its own and the doctor inside it.
+				Thread host = new Thread(() =>
+				{
+					Host = new Form();
+					Host.Shown += delegate { doctor.ShowInFrame((uint)Host.Handle); };
+					Application.Run(Host);
+				});
+				host.SetApartmentState(ApartmentState.STA);
+				host.Start();
+			}
+			else
+			{
+				doctor.Show();
+			}
 			// Message boxes shown while the window loads are closed and kept in Messages.
 			for (int wait = 0; !loaded.WaitOne(100); wait++)
 			{
@@ -72,6 +88,13 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.Tests
 		}
 
 		public FormMain Form { get { return doctor.Form; } }
+
+		public PimsDoctor Doctor { get { return doctor; } }
+
+		/// <summary>
+		/// The host's own window in an embedded start.
+		/// </summary>
+		public Form Host;
 
 		/// <summary>
 		/// Writes a file of the model folder with the host's CRLF line ends.
@@ -199,6 +222,31 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.Tests
 				}
 			}
 			throw new TimeoutException("no message box");
+		}
+
+		/// <summary>
+		/// Runs an action that opens a dialog of this type, and answers the dialog on its thread.
+		/// </summary>
+		public void Answer(Action action, string dialogType, Action<Form> answer)
+		{
+			Form.BeginInvoke(action);
+			for (int wait = 0; wait < 300; wait++)
+			{
+				Thread.Sleep(100);
+				if (Ui(() =>
+				{
+					Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(form => form.GetType().Name == dialogType && form.Visible);
+					if (dialog != null)
+					{
+						answer(dialog);
+					}
+					return dialog != null;
+				}))
+				{
+					return;
+				}
+			}
+			throw new TimeoutException("no " + dialogType);
 		}
 
 		private string CloseMessageBox()
