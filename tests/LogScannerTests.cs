@@ -78,5 +78,37 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.Tests
 			Assert.Equal(new[] { "1", "PROPERTYATMINMAX" }, errors[0]);
 			Assert.Equal(new[] { "1", "ERRORDISTRIBUTION" }, errors[1]);
 		}
+
+		[Fact]
+		public void LpScannerOfAMultiPlantModelFiltersPropertiesByNodeAndPeriod()
+		{
+			Write("lp.log",
+				"COMMENCE PROCESSING MODEL PLANT_A",
+				"BUILDING RECURSION DATA FOR CASE 1",
+				"CHANGE TO SUL IN GSLBLD PERIOD 2 LIMITED BY MAX PROPERTY VALUE",
+				"RECURSION PASS:  1   CASE:  1   PERIOD  1",
+				"RECURSION PASS:  1   CASE:  1   PERIOD  2",
+				"COMMENCE PROCESSING MODEL PLANT_B",
+				"BUILDING RECURSION DATA FOR CASE 1",
+				"CHANGE TO RON IN GSLBLD PERIOD 1 LIMITED BY MIN PROPERTY VALUE",
+				"RECURSION PASS:  1   CASE:  1   PERIOD  1");
+			LpOptimizerLogScanner scanner = new LpOptimizerLogScanner(folder, "lp.log", NodeType.MultiPeriodPlantModel, false);
+			scanner.AddTargetType(LpOptimizerLogScanner.TargetType.PropMM);
+			scanner.BuildIndex();
+			scanner.CreateDataSource();
+			Hashtable plantA = new Hashtable { { 11, new Node { Description = "PLANT_A" } } };
+			Hashtable periods = new Hashtable { { 1, new Period { Tag = "1" } }, { 2, new Period { Tag = "2" } } };
+
+			scanner.LoadData(null, plantA, periods, Cases(1));
+
+			DataView view = scanner.PropMMView;
+			view.Sort = "PeriodTag";
+			Assert.Equal(2, view.Count);
+			Assert.Equal(new object[] { "PLANT_A", "1", "", (int)KPILevel.Green }, new[] { view[0]["ModelName"], view[0]["PeriodTag"], view[0]["PropertyTag"], view[0]["Result"] });
+			Assert.Equal(new object[] { "PLANT_A", "2", "GSLBLD", (int)KPILevel.Red, "MAX" }, new[] { view[1]["ModelName"], view[1]["PeriodTag"], view[1]["PropertyTag"], view[1]["Result"], view[1]["Condition"] });
+
+			scanner.LoadData(null, plantA, new Hashtable { { 2, new Period { Tag = "2" } } }, Cases(1));
+			Assert.Equal(1, scanner.PropMMView.Count);
+		}
 	}
 }
