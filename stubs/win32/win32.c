@@ -86,9 +86,11 @@ void *CreateCompatibleDC(void *dc)
 	return result;
 }
 
+/* Nothing is ever drawn into it (the memory context has its own bitmap), so it stays 1 by 1
+   instead of taking the window's size on every paint. */
 void *CreateCompatibleBitmap(void *dc, int width, int height)
 {
-	void *bitmap = create_bitmap(width, height);
+	void *bitmap = create_bitmap(1, 1);
 	int slot = find(bitmaps, NULL);
 	if (slot >= 0)
 		bitmaps[slot] = bitmap;
