@@ -23,19 +23,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.Tests
 
 		private static bool Enabled(Window window, params string[] path)
 		{
-			return window.Ui(() => Item(window, path).Enabled);
-		}
-
-		private static ToolStripMenuItem Item(Window window, params string[] path)
-		{
-			ToolStripItemCollection items = window.Form.Controls.OfType<MenuStrip>().Single().Items;
-			ToolStripMenuItem item = null;
-			foreach (string text in path)
-			{
-				item = items.OfType<ToolStripMenuItem>().Single(candidate => candidate.Text == text);
-				items = item.DropDownItems;
-			}
-			return item;
+			return window.Ui(() => window.MenuItem(path).Enabled);
 		}
 
 		private static void Keys(Window window, string keys)
@@ -73,17 +61,17 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.Tests
 				Func<string, bool> shown = name => window.Ui(() => window.Find<Control>(name).Visible);
 				window.Menu("&View", "&Diagnostic tree");
 				Assert.False(shown("tvwDiagnostic"));
-				Assert.False(window.Ui(() => Item(window, "&View", "&Diagnostic tree").Checked));
+				Assert.False(window.Ui(() => window.MenuItem("&View", "&Diagnostic tree").Checked));
 				window.Menu("&View", "&Diagnostic tree");
 				Assert.True(shown("tvwDiagnostic"));
 
 				// The close button in the title of the report pane.
 				window.Ui(() => window.Find<Control>("lvwReport").Parent.Parent.Controls.OfType<Label>().Single().Controls.OfType<Button>().Single().PerformClick());
 				Assert.False(shown("lvwReport"));
-				Assert.False(window.Ui(() => Item(window, "&View", "Red &KPI report").Checked));
+				Assert.False(window.Ui(() => window.MenuItem("&View", "Red &KPI report").Checked));
 				window.Menu("&View", "Red &KPI report");
 				Assert.True(shown("lvwReport"));
-				Assert.True(window.Ui(() => Item(window, "&View", "Red &KPI report").Checked));
+				Assert.True(window.Ui(() => window.MenuItem("&View", "Red &KPI report").Checked));
 			}
 		}
 
@@ -94,7 +82,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.Tests
 			{
 				FormChild status = window.Select("Solution status");
 				FormChild streams = window.Select("Streams out of balance");
-				Func<string[]> list = () => window.Ui(() => Item(window, "&Window").DropDownItems.OfType<ToolStripMenuItem>()
+				Func<string[]> list = () => window.Ui(() => window.MenuItem("&Window").DropDownItems.OfType<ToolStripMenuItem>()
 					.Skip(4).Select(item => (item.Checked ? "* " : "") + item.Text).ToArray());
 				Assert.Equal(new[] { "* &1 Streams out of balance", "&2 Solution status" }, list());
 

@@ -193,17 +193,22 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.Tests
 		/// </summary>
 		public void Menu(params string[] path)
 		{
-			Ui(() =>
+			Ui(() => MenuItem(path).PerformClick());
+		}
+
+		/// <summary>
+		/// A command of the menu bar by its path; call on the window's thread.
+		/// </summary>
+		public ToolStripMenuItem MenuItem(params string[] path)
+		{
+			ToolStripItemCollection items = Form.Controls.OfType<MenuStrip>().Single().Items;
+			ToolStripMenuItem item = null;
+			foreach (string text in path)
 			{
-				ToolStripItemCollection items = Form.Controls.OfType<MenuStrip>().Single().Items;
-				ToolStripMenuItem item = null;
-				foreach (string text in path)
-				{
-					item = items.OfType<ToolStripMenuItem>().Single(candidate => candidate.Text == text);
-					items = item.DropDownItems;
-				}
-				item.PerformClick();
-			});
+				item = items.OfType<ToolStripMenuItem>().Single(candidate => candidate.Text == text);
+				items = item.DropDownItems;
+			}
+			return item;
 		}
 
 		/// <summary>
