@@ -26,9 +26,12 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.Tests
 			return window.Ui(() => window.MenuItem(path).Enabled);
 		}
 
-		private static void Keys(Window window, string keys)
+		/// <summary>
+		/// Real X input through xdotool, e.g. "key ctrl+a" or "mousemove 10 20 click 1".
+		/// </summary>
+		private static void Input(Window window, string command)
 		{
-			System.Diagnostics.Process.Start("xdotool", "key " + keys).WaitForExit();
+			System.Diagnostics.Process.Start("xdotool", command).WaitForExit();
 			Thread.Sleep(300);
 			window.Ui(() => Application.DoEvents());
 		}
@@ -43,11 +46,18 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.Tests
 				Assert.True(Enabled(window, "&Edit", "Select &all"));
 				Assert.False(Enabled(window, "&Edit", "&Copy"));
 
-				window.Ui(() => window.List(child).Focus());
-				Keys(window, "ctrl+a");
+				// A click on the first row gives the list the keyboard and selects that row.
+				System.Drawing.Point firstRow = window.Ui(() =>
+				{
+					ListView list = window.List(child);
+					return list.PointToScreen(list.Items[0].Bounds.Location + new System.Drawing.Size(5, 5));
+				});
+				Input(window, "mousemove " + firstRow.X + " " + firstRow.Y + " click 1");
+				Assert.Equal(1, window.Ui(() => window.List(child).SelectedItems.Count));
+				Input(window, "key ctrl+a");
 				Assert.Equal(2, window.Ui(() => window.List(child).SelectedItems.Count));
 				Assert.True(Enabled(window, "&Edit", "&Copy"));
-				Keys(window, "ctrl+c");
+				Input(window, "key ctrl+c");
 				string[] lines = window.Ui(() => Clipboard.GetText()).Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
 				Assert.Equal(window.Rows(child).Select(row => string.Join("\t", row)), lines);
 			}
