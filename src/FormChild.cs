@@ -141,6 +141,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 
             if (printDialog.ShowDialog() == DialogResult.OK)
             {
+                printDocument.PrintController = new PrintControllerWithStatusDialog(new StandardPrintController());
                 printDocument.Print();
             }
         }
@@ -160,6 +161,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
             // Preview renders through the same document and handler as printing.
             PrintPreviewDialog printPreviewDialog = new PrintPreviewDialog();
             printPreviewDialog.Document = printDocument;
+            printDocument.PrintController = null;
             printPreviewDialog.WindowState = FormWindowState.Maximized;
             printPreviewDialog.ShowDialog();
         }

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Threading;
+using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
@@ -27,13 +27,42 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.Tests
 		}
 
 		/// <summary>
-		/// Real X input through xdotool, e.g. "key ctrl+a" or "mousemove 10 20 click 1".
+		/// Real X input through xdotool, e.g. "key ctrl+a" or "mousemove 10 20 click 1", then waits
+		/// until its effect holds on the window's thread.
 		/// </summary>
-		private static void Input(Window window, string command)
+		private static void Input(Window window, string command, Func<bool> effect)
 		{
 			System.Diagnostics.Process.Start("xdotool", command).WaitForExit();
-			Thread.Sleep(300);
-			window.Ui(() => Application.DoEvents());
+			Window.Until(() => window.Ui(effect));
+		}
+
+		/// <summary>
+		/// The jobs the printer's queue has had.
+		/// </summary>
+		private static int PrintJobs()
+		{
+			System.Diagnostics.Process lpstat = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("lpstat", "-W all -o")
+				{ RedirectStandardOutput = true, UseShellExecute = false });
+			string jobs = lpstat.StandardOutput.ReadToEnd();
+			lpstat.WaitForExit();
+			return jobs.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries).Length;
+		}
+
+		/// <summary>
+		/// File > Print preview: checks that the preview made one page from the window's document,
+		/// and closes it.
+		/// </summary>
+		private static void Preview(Window window, FormChild child)
+		{
+			PrintPreviewDialog preview = null;
+			window.Answer(() => window.Menu("&File", "Print pre&view..."), "PrintPreviewDialog", dialog => preview = (PrintPreviewDialog)dialog);
+			Func<Array> pages = () => (Array)typeof(PrintPreviewControl).GetField("page_infos", BindingFlags.Instance | BindingFlags.NonPublic)
+				.GetValue(preview.PrintPreviewControl);
+			Window.Until(() => window.Ui(() => pages() != null && pages().Length > 0));
+			Assert.Same(typeof(FormChild).GetField("printDocument", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(child),
+				window.Ui(() => preview.PrintPreviewControl.Document));
+			Assert.Equal(1, window.Ui(() => pages() == null ? 0 : pages().Length));
+			window.Ui(() => preview.Close());
 		}
 
 		[Fact]
@@ -47,19 +76,17 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.Tests
 				Assert.False(Enabled(window, "&Edit", "&Copy"));
 
 				// A click on the first row gives the list the keyboard and selects that row.
-				System.Drawing.Point firstRow = window.Ui(() =>
-				{
-					ListView list = window.List(child);
-					return list.PointToScreen(list.Items[0].Bounds.Location + new System.Drawing.Size(5, 5));
-				});
-				Input(window, "mousemove " + firstRow.X + " " + firstRow.Y + " click 1");
-				Assert.Equal(1, window.Ui(() => window.List(child).SelectedItems.Count));
-				Input(window, "key ctrl+a");
-				Assert.Equal(2, window.Ui(() => window.List(child).SelectedItems.Count));
+				ListView list = window.List(child);
+				System.Drawing.Point firstRow = window.Ui(() => list.PointToScreen(list.Items[0].Bounds.Location + new System.Drawing.Size(5, 5)));
+				Input(window, "mousemove " + firstRow.X + " " + firstRow.Y + " click 1", () => list.SelectedItems.Count == 1);
+				Assert.Equal(1, window.Ui(() => list.SelectedItems.Count));
+				Input(window, "key ctrl+a", () => list.SelectedItems.Count == 2);
+				Assert.Equal(2, window.Ui(() => list.SelectedItems.Count));
 				Assert.True(Enabled(window, "&Edit", "&Copy"));
-				Input(window, "key ctrl+c");
-				string[] lines = window.Ui(() => Clipboard.GetText()).Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
-				Assert.Equal(window.Rows(child).Select(row => string.Join("\t", row)), lines);
+				string[] rows = window.Rows(child).Select(row => string.Join("\t", row)).ToArray();
+				Func<string[]> lines = () => Clipboard.GetText().Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+				Input(window, "key ctrl+c", () => lines().SequenceEqual(rows));
+				Assert.Equal(rows, window.Ui(lines));
 			}
 		}
 
@@ -119,22 +146,20 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.Tests
 			using (Window window = Open())
 			{
 				Assert.False(Enabled(window, "&File", "&Print..."));
-				window.Select("Streams out of balance");
+				FormChild child = window.Select("Streams out of balance");
 				window.Answer(() => window.Menu("&File", "Page set&up..."), "DialogForm", dialog => ((Button)dialog.AcceptButton).PerformClick());
-				int pages = 0;
-				window.Answer(() => window.Menu("&File", "Print pre&view..."), "PrintPreviewDialog", dialog =>
-				{
-					PrintPreviewControl preview = dialog.Controls.OfType<PrintPreviewControl>().Single();
-					pages = preview.Rows * preview.Columns;
-					dialog.Close();
-				});
-				Assert.Equal(1, pages);
+				int jobs = PrintJobs();
+				Preview(window, child);
+				Assert.Equal(jobs, PrintJobs());
+
 				window.Answer(() => window.Menu("&File", "&Print..."), "DialogForm", dialog => ((Button)dialog.AcceptButton).PerformClick());
-				for (int wait = 0; wait < 100 && !(File.Exists(printed) && new FileInfo(printed).Length > 0); wait++)
-				{
-					Thread.Sleep(100);
-				}
+				Window.Until(() => PrintJobs() > jobs && File.Exists(printed) && new FileInfo(printed).Length > 0);
+				Assert.Equal(jobs + 1, PrintJobs());
 				Assert.True(new FileInfo(printed).Length > 0);
+
+				// A preview after a print again goes to the screen, not to the printer.
+				Preview(window, child);
+				Assert.Equal(jobs + 1, PrintJobs());
 			}
 		}
 
@@ -144,7 +169,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.Tests
 			using (Window window = Open())
 			{
 				window.Menu("&File", "&Close");
-				Thread.Sleep(500);
+				Window.Until(() => window.Form.IsDisposed);
 				Assert.True(window.Form.IsDisposed);
 			}
 		}
@@ -168,7 +193,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.Tests
 				// The host refreshes and closes the window from its own thread.
 				int calls = window.HostCalls.Count;
 				window.Doctor.RefreshUI();
-				Thread.Sleep(500);
+				Window.Until(() => window.Ui(() => window.HostCalls.Skip(calls).Contains("UIReady")));
 				Assert.Contains("UIReady", window.HostCalls.Skip(calls));
 				window.Close();
 				Assert.True(window.Form.IsDisposed);

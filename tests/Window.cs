@@ -212,21 +212,34 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.Tests
 		}
 
 		/// <summary>
-		/// Runs an action that shows a message box, and returns the box's text once it is closed.
+		/// Runs an action that shows a message box, and returns the box's text once it is closed
+		/// and the action has ended.
 		/// </summary>
 		public string MessageOf(Action action)
 		{
-			Form.BeginInvoke(action);
+			IAsyncResult running = Form.BeginInvoke(action);
 			for (int wait = 0; wait < 300; wait++)
 			{
 				Thread.Sleep(100);
 				string text = CloseMessageBox();
 				if (text != null)
 				{
+					Until(() => running.IsCompleted);
 					return text;
 				}
 			}
 			throw new TimeoutException("no message box");
+		}
+
+		/// <summary>
+		/// Waits until a condition holds, ten seconds at most.
+		/// </summary>
+		public static void Until(Func<bool> condition)
+		{
+			for (int wait = 0; wait < 200 && !condition(); wait++)
+			{
+				Thread.Sleep(50);
+			}
 		}
 
 		/// <summary>
