@@ -33,11 +33,6 @@ INSERT INTO PrKpiValue VALUES (2, 1, 1, 1, 5, 2.0), (2, 2, 1, 1, 5, 0.5), (2, 1,
 INSERT INTO PrPrimalColumn VALUES (2, 2, 1, 1, 'RBAL', 'UL', 2.5), (2, 1, 1, 1, 'RQUA', 'LL', -0.4), (2, 1, 1, 1, 'XCOL', 'UL', 9),
   (2, 3, 1, 1, 'RFREE', 'BS', 0);";
 
-		private static string[] Column(string[][] rows, int column)
-		{
-			return rows.Select(row => row[column]).ToArray();
-		}
-
 		[Fact]
 		public void AllSolutionsRefillTheFilterAndApplyCallsTheHost()
 		{
@@ -83,8 +78,8 @@ INSERT INTO PrPrimalColumn VALUES (2, 2, 1, 1, 'RBAL', 'UL', 2.5), (2, 1, 1, 1, 
 				window.UseCases(1, 2, 3);
 				FormChild child = window.Select(node);
 				string[][] rows = window.Rows(child);
-				Assert.Equal(new[] { "1", "2", "1", "2" }, Column(rows, 0));
-				Assert.Equal(new[] { "MIN", "MIN", "MAX", "FIX" }, Column(rows, 2));
+				Assert.Equal(new[] { "1", "2", "1", "2" }, Window.Column(rows, 0));
+				Assert.Equal(new[] { "MIN", "MIN", "MAX", "FIX" }, Window.Column(rows, 2));
 				Assert.Equal(new[] { "Red", "Red", "Green", "Yellow" }, window.Colours(child, 2));
 
 				window.Ui(() => window.Find<CheckBox>("cboxShowStatistics").Checked = true);
@@ -132,7 +127,7 @@ INSERT INTO PrKpiValue VALUES (2, 1, 1, 1, 7, 800), (2, 2, 1, 1, 7, 400), (2, 1,
 				window.UseCases(1, 2);
 				// The user defined rows; the OPI rows that the cache lists here too are left aside.
 				string[][] rows = window.Rows(window.Select("User defined")).Where(row => row[0] != "OPI").ToArray();
-				Assert.Equal(new[] { "MRG", "MRG" }, Column(rows, 0));
+				Assert.Equal(new[] { "MRG", "MRG" }, Window.Column(rows, 0));
 				Assert.Equal(new[] { "1", "2-Yellow", "800.0000", "Below", "1000" }, rows[0].Skip(3));
 				Assert.Equal(new[] { "2", "3-Red", "400.0000", "Below", "500" }, rows[1].Skip(3));
 			}
@@ -144,8 +139,8 @@ INSERT INTO PrKpiValue VALUES (2, 1, 1, 1, 7, 800), (2, 2, 1, 1, 7, 400), (2, 1,
 			using (Window window = new Window(Kpis))
 			{
 				window.UseCases(1, 2);
-				Assert.Equal(new[] { "2-Yellow", "1-Green" }, Column(window.Rows(window.Select("First pass infeasibilities")), 2));
-				Assert.Equal(new[] { "3-Red", "1-Green" }, Column(window.Rows(window.Select("Other pass infeasibilities")), 2));
+				Assert.Equal(new[] { "2-Yellow", "1-Green" }, Window.Column(window.Rows(window.Select("First pass infeasibilities")), 2));
+				Assert.Equal(new[] { "3-Red", "1-Green" }, Window.Column(window.Rows(window.Select("Other pass infeasibilities")), 2));
 			}
 		}
 
@@ -156,12 +151,12 @@ INSERT INTO PrKpiValue VALUES (2, 1, 1, 1, 7, 800), (2, 2, 1, 1, 7, 400), (2, 1,
 			{
 				window.UseCases(1, 2, 3);
 				FormChild child = window.Select("Error vectors at bound");
-				Assert.Equal(new[] { "RBAL", "RQUA", "" }, Column(window.Rows(child), 2));
-				Assert.Equal(new[] { "3-Red", "3-Red", "1-Green" }, Column(window.Rows(child), 4));
+				Assert.Equal(new[] { "RBAL", "RQUA", "" }, Window.Column(window.Rows(child), 2));
+				Assert.Equal(new[] { "3-Red", "3-Red", "1-Green" }, Window.Column(window.Rows(child), 4));
 
 				window.Ui(() => child.Controls.Find("textBox1", true).Single().Text = "1");
 				window.Ui(() => ((Button)child.Controls.Find("button1", true).Single()).PerformClick());
-				Assert.Equal(new[] { "3-Red", "2-Yellow", "1-Green" }, Column(window.Rows(child), 4));
+				Assert.Equal(new[] { "3-Red", "2-Yellow", "1-Green" }, Window.Column(window.Rows(child), 4));
 
 				window.Ui(() => child.Controls.Find("textBox1", true).Single().Text = "-1");
 				Assert.Equal("Please enter a non-negative number.",
@@ -183,11 +178,11 @@ INSERT INTO PrKpiValue VALUES (2, 1, 1, 1, 7, 800), (2, 2, 1, 1, 7, 400), (2, 1,
 				window.UseCases(1, 2);
 				FormChild child = window.Select("Streams out of balance");
 				window.Menu("&View", "&Message", "&Red");
-				Assert.Equal(new[] { "1-Green" }, Column(window.Rows(child), 4));
+				Assert.Equal(new[] { "1-Green" }, Window.Column(window.Rows(child), 4));
 				window.Menu("&View", "&Message", "&Green");
 				Assert.Empty(window.Rows(child));
 				window.Menu("&View", "&Message", "&Red");
-				Assert.Equal(new[] { "3-Red" }, Column(window.Rows(child), 4));
+				Assert.Equal(new[] { "3-Red" }, Window.Column(window.Rows(child), 4));
 			}
 		}
 
@@ -199,9 +194,9 @@ INSERT INTO PrKpiValue VALUES (2, 1, 1, 1, 7, 800), (2, 2, 1, 1, 7, 400), (2, 1,
 				window.UseCases(1, 2);
 				FormChild child = window.Select("Streams out of balance");
 				window.ClickColumn(window.List(child), 5);
-				Assert.Equal(new[] { "0.0000", "7.5000" }, Column(window.Rows(child), 5));
+				Assert.Equal(new[] { "0.0000", "7.5000" }, Window.Column(window.Rows(child), 5));
 				window.ClickColumn(window.List(child), 5);
-				Assert.Equal(new[] { "7.5000", "0.0000" }, Column(window.Rows(child), 5));
+				Assert.Equal(new[] { "7.5000", "0.0000" }, Window.Column(window.Rows(child), 5));
 			}
 		}
 	}

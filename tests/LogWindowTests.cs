@@ -45,11 +45,6 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.Tests
 			doctor.UseXSLP = true;
 		}
 
-		private static string[] Column(string[][] rows, int column)
-		{
-			return rows.Select(row => row[column]).ToArray();
-		}
-
 		private static bool Disabled(Window window, string node)
 		{
 			return window.Ui(() => Window.AllNodes(window.Find<TreeView>("tvwDiagnostic").Nodes).Single(n => n.Text == node).ForeColor == System.Drawing.Color.Gray);
@@ -80,14 +75,14 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.Tests
 			using (Window window = Open(WriteLogs))
 			{
 				FormChild child = window.Select("Error distributions");
-				Assert.Equal(new[] { "3-Red", "3-Red" }, Column(window.Rows(child), 4));
+				Assert.Equal(new[] { "3-Red", "3-Red" }, Window.Column(window.Rows(child), 4));
 				Func<string, Action> apply = text => () =>
 				{
 					child.Controls.Find("textBox1", true).Single().Text = text;
 					((Button)child.Controls.Find("button1", true).Single()).PerformClick();
 				};
 				window.Ui(apply("1.2"));
-				Assert.Equal(new[] { "3-Red", "2-Yellow" }, Column(window.Rows(child), 4));
+				Assert.Equal(new[] { "3-Red", "2-Yellow" }, Window.Column(window.Rows(child), 4));
 				Assert.Equal("The filter has to be re-entered since it is not within the allowable range.", window.MessageOf(apply("0.5")));
 				Assert.StartsWith("The value is not recognized: ", window.MessageOf(apply("x")));
 
@@ -102,8 +97,8 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.Tests
 			using (Window window = Open(WriteXslpRun))
 			{
 				string[][] rows = window.Rows(window.Select("XSLP"));
-				Assert.Equal(new[] { "1", "1", "2" }, Column(rows, 0));
-				Assert.Equal(new[] { "0", "1", "" }, Column(rows, 1));
+				Assert.Equal(new[] { "1", "1", "2" }, Window.Column(rows, 0));
+				Assert.Equal(new[] { "0", "1", "" }, Window.Column(rows, 1));
 				Assert.Equal(new[] { "2-Yellow", "3-Red", "1-Green" }, rows.Select(row => row.Last()));
 				Assert.True(Disabled(window, "Error distributions"));
 				Assert.True(Disabled(window, "Multipath detection"));

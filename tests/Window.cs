@@ -307,6 +307,14 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.Tests
 			return Ui(() => AllListViews(child).First().Items.Cast<ListViewItem>().Select(item => item.SubItems[column].BackColor.Name).ToArray());
 		}
 
+		/// <summary>
+		/// One cell of each row.
+		/// </summary>
+		public static string[] Column(string[][] rows, int column)
+		{
+			return rows.Select(row => row[column]).ToArray();
+		}
+
 		public static IEnumerable<ListView> AllListViews(Control control)
 		{
 			foreach (Control child in control.Controls)
@@ -344,10 +352,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.Tests
 				return;
 			}
 			doctor.Dispose();
-			for (int wait = 0; wait < 100 && !Form.IsDisposed; wait++)
-			{
-				Thread.Sleep(100);
-			}
+			Until(() => Form.IsDisposed);
 		}
 
 		public string Settings
