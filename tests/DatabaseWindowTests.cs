@@ -1,5 +1,8 @@
 using System;
+using System.Collections;
+using System.Globalization;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -141,6 +144,43 @@ INSERT INTO PrKpiValue VALUES (2, 1, 1, 1, 7, 800), (2, 2, 1, 1, 7, 400), (2, 1,
 				window.UseCases(1, 2);
 				Assert.Equal(new[] { "2-Yellow", "1-Green" }, Window.Column(window.Rows(window.Select("First pass infeasibilities")), 2));
 				Assert.Equal(new[] { "3-Red", "1-Green" }, Window.Column(window.Rows(window.Select("Other pass infeasibilities")), 2));
+			}
+		}
+
+		[Fact]
+		public void CachesReadEmptySelectionsAsOpenAndScanFractionalLevelsInAnyCulture()
+		{
+			using (Window window = new Window(Kpis + @"
+INSERT INTO PrKpi VALUES (2, 1, 1, 9, 'FRACTION', 'FRC', 'Fraction', 0.5, 2.5, 6);
+INSERT INTO PrKpiValue VALUES (2, 1, 1, 1, 9, 3.0);"))
+			{
+				window.Ui(() =>
+				{
+					Hashtable none = new Hashtable();
+					window.Form.KpiCache.CreateDataSource();
+					window.Form.KpiCache.LoadData(none, new Hashtable { { 1, new Node { Description = "REF" } } }, none, none);
+					ArrayList values, orders;
+					window.Form.KpiCache.GetKpiValues("FPI", out values, out orders);
+					Assert.Equal(new[] { "", "" }, values.Cast<KPIValue>().Select(value => value.SolutionDateTime + value.PeriodTag));
+					window.Form.KpiCache.LoadData(none, none, none, none);
+					window.Form.KpiCache.GetKpiValues("FPI", out values, out orders);
+					Assert.Empty(values);
+
+					window.Form.ErrorVectorCache.CreateDataSource();
+					window.Form.ErrorVectorCache.LoadData(none, none, none, none);
+					Assert.Equal(3, window.Form.ErrorVectorCache.ErrorVectorView.Count);
+
+					CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+					Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+					try
+					{
+						Assert.Contains(new[] { "1", "FRACTION" }, window.Form.KpiCache.ScanForError(2));
+					}
+					finally
+					{
+						Thread.CurrentThread.CurrentCulture = culture;
+					}
+				});
 			}
 		}
 

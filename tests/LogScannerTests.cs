@@ -77,6 +77,10 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.Tests
 			Assert.Equal(2, errors.Length);
 			Assert.Equal(new[] { "1", "PROPERTYATMINMAX" }, errors[0]);
 			Assert.Equal(new[] { "1", "ERRORDISTRIBUTION" }, errors[1]);
+
+			// The warning reads the log again, which the scan has let go.
+			scanner.AddTargetType(LpOptimizerLogScanner.TargetType.ErrDistrib);
+			Assert.False(scanner.NoErrDistribWarnning);
 		}
 
 		[Fact]

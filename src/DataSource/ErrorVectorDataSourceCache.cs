@@ -245,7 +245,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource
 			KpiDataSource distinctCaseDataSrc = new KpiDataSource(dataObjectFactory, dbConnection);
 			// This filter is also reused as a SQL WHERE clause, so its syntax must suit both
 			// DataView and the database.
-			distinctCaseDataSrc.SQL = "SELECT DISTINCT SolutionID, CaseID, PeriodID, NodeID FROM PrPrimalColumn WHERE " + dataSourceFilter + " AND (ColumnName LIKE 'R%')";
+			distinctCaseDataSrc.SQL = "SELECT DISTINCT SolutionID, CaseID, PeriodID, NodeID FROM PrPrimalColumn WHERE " + (dataSourceFilter == "" ? "" : dataSourceFilter + " AND ") + "(ColumnName LIKE 'R%')";
 			distinctCaseDataSrc.ReadData();
 			DataTable distinctCaseTable = distinctCaseDataSrc.GetDataTable();
 

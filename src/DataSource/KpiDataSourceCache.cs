@@ -50,7 +50,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource
 			string periodTag = "";
 			
 			// OriginalRows shows rows as loaded and ignores any later edits to the table.
-			kpiValueView = new DataView( kpiValueTable,dataSourceFilter +" AND (" + kpiIdFilter + ")", "",DataViewRowState.OriginalRows);
+			kpiValueView = new DataView( kpiValueTable,(dataSourceFilter == "" ? "" : dataSourceFilter +" AND ") + "(" + kpiIdFilter + ")", "",DataViewRowState.OriginalRows);
 
 			DataColumn colSolID = kpiValueTable.Columns["SolutionID"];
 			DataColumn colCaseID = kpiValueTable.Columns["CaseID"];
@@ -88,12 +88,12 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource
 					int nodeID =  (int)drKpiVal[colNodeID]; 
 					
 					// The filter was built from these same Hashtable keys, so each id that passes
-					// it has an entry here.
-					solutionDateTime = selSolutions[solutionID].ToString();
+					// it has an entry here, unless an empty selection left that dimension open.
+					solutionDateTime = Convert.ToString(selSolutions[solutionID]);
 					modelName  = ( (Node) selNodes[nodeID] ).Description;
 					
 					int periodID = (int)drKpiVal[colPeriodID]; 
-					periodTag = ((Period)selPeriods[periodID]).Tag;
+					periodTag = (selPeriods[periodID] == null) ? "" : ((Period)selPeriods[periodID]).Tag;
 
 					int kpiID = (int)drKpiVal[colKpiID];
 
@@ -301,13 +301,13 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource
 				{					
 					arrErrCase.Add("PrKpi.SolutionID="+ solID + " AND PrKpi.CaseID=" + caseID + " AND PrKpi.NodeID="+ nodeID +
 								" AND PrKpi.KpiID=" + kpiID +
-								" AND PrKpiValue.Value>=" + redLevel.ToString());      
+								" AND PrKpiValue.Value>=" + redLevel.ToString(System.Globalization.CultureInfo.InvariantCulture));      
 				}
 				else if(yellowLevel > redLevel)
 				{
 					arrErrCase.Add("PrKpi.SolutionID="+ solID + " AND PrKpi.CaseID=" + caseID + " AND PrKpi.NodeID="+ nodeID +
 						" AND PrKpi.KpiID=" + kpiID +
-						" AND PrKpiValue.Value<=" + redLevel.ToString());      
+						" AND PrKpiValue.Value<=" + redLevel.ToString(System.Globalization.CultureInfo.InvariantCulture));      
 				}
 				}
 			}
@@ -324,12 +324,14 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource
 				else
 					strFilterErrorCase = strFilterErrorCase + " OR (" + f + ")";
 			}
+
+			// With no threshold conditions no case crosses a red level.
+			if(strFilterErrorCase == "")
+				return new string[0][];
 			
 			if(strFilter != "")
                 strQuery = "WHERE (" + strFilter + ")" ;
 			
-			// With no threshold conditions, only the solution filter applies (or none at all), so
-			// every case with a value is listed.
 			if(strFilterErrorCase != "")
 			{
 				if(strQuery == "")

@@ -1127,7 +1127,9 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource
 					{
 						if (errDistribTable == null)
 						{
+							GetBuffer();
 							LoadErrDistribTable();
+							buffer = null;
 						}
 						// Builds the table on demand; true means no distribution message matched
 						// in any pass.
