@@ -270,9 +270,9 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 
 					if (!IsControlForm)
 					{
-						// White passes none of these tests, so blank-result rows reach the list
-						// only on a control form.
-						if (!(kpiLevel == KPILevel.Green && (colorChoice & ColorChoice.Green) == ColorChoice.Green ||
+						// White, which only the all-data display keeps, is always listed.
+						if (!(kpiLevel == KPILevel.White ||
+							kpiLevel == KPILevel.Green && (colorChoice & ColorChoice.Green) == ColorChoice.Green ||
 							kpiLevel == KPILevel.Yellow && (colorChoice & ColorChoice.Yellow) == ColorChoice.Yellow ||
 							kpiLevel == KPILevel.Red && (colorChoice & ColorChoice.Red) == ColorChoice.Red))
 						{
@@ -433,7 +433,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 
 						// Fore and back colours are the same, so the result cell shows as a solid
 						// colour block.
-						lvwItem.SubItems.Add( resultChoice, clrKPI, clrKPI, (System.Drawing.Font)lvwMM.Font.Clone());
+						lvwItem.SubItems.Add( resultChoice, clrKPI, clrKPI, lvwMM.Font);
 						stepChoice	= resultChoice;
 						columnCount++;
 

@@ -323,11 +323,10 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
                 }
 
                 // The standalone window drops rows whose color is not enabled in colorChoice. A
-                // White level matches none of the three flags, so zero marginal value rows reach
-                // the list only when IsControlForm is true.
+                // White level, which only the all-data display keeps, is always listed.
                 if (!IsControlForm)
                 {
-                    if (!((level == KPILevel.Green && (this.colorChoice & ColorChoice.Green) == ColorChoice.Green) || (level == KPILevel.Yellow && (this.colorChoice & ColorChoice.Yellow) == ColorChoice.Yellow) || (level == KPILevel.Red && (this.colorChoice & ColorChoice.Red) == ColorChoice.Red)))
+                    if (!(level == KPILevel.White || (level == KPILevel.Green && (this.colorChoice & ColorChoice.Green) == ColorChoice.Green) || (level == KPILevel.Yellow && (this.colorChoice & ColorChoice.Yellow) == ColorChoice.Yellow) || (level == KPILevel.Red && (this.colorChoice & ColorChoice.Red) == ColorChoice.Red)))
                     {
                         continue; // issue 120
                     }
@@ -467,7 +466,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 
                     // Fore and back color are both the level color, so the result cell shows as a
                     // solid block of that color. Each cell gets its own clone of the list font.
-                    item.SubItems.Add(result, color, color, (Font)lvwMM.Font.Clone());
+                    item.SubItems.Add(result, color, color, lvwMM.Font);
                     prevResult = result;
                     colIndex++;
 

@@ -164,6 +164,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
             printDocument.PrintController = null;
             printPreviewDialog.WindowState = FormWindowState.Maximized;
             printPreviewDialog.ShowDialog();
+            printPreviewDialog.Dispose();
         }
 
         /// <summary>
@@ -282,7 +283,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
             // The title spans the full margin width. The first line below it starts 2 units lower,
             // after the title height.
             format.Alignment = StringAlignment.Center;
-            g.DrawString(title, titleFont, new SolidBrush(Color.Black), titleRect, format);
+            g.DrawString(title, titleFont, Brushes.Black, titleRect, format);
 
             // increment the size for drawing the margin header
             size = new SizeF(e.MarginBounds.Width, titleHeight.Height + 2);
@@ -297,7 +298,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
             RectangleF solutionPrefixRect = new RectangleF(solutionPoint, solutionWidth);
             format.Alignment = StringAlignment.Near;
             g.DrawString("Solution(s): ", printFont,
-                new SolidBrush(Color.Black), solutionPrefixRect, format);
+                Brushes.Black, solutionPrefixRect, format);
 
             // now print the solutions
             // increment the x point by the width of Solutions
@@ -328,7 +329,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
                 solutionPoint.Y);
             RectangleF solutionRect = new RectangleF(solutionStrPoint, solutionSize);
             format.Alignment = StringAlignment.Near;
-            g.DrawString(solutionsStr, printFont, new SolidBrush(Color.Black), solutionRect, format);
+            g.DrawString(solutionsStr, printFont, Brushes.Black, solutionRect, format);
 
             // increment the size for drawing the margin header
             size = new SizeF(size.Width, size.Height +
@@ -348,7 +349,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 
                 format.Alignment = StringAlignment.Near;
                 g.DrawString("Model: ", printFont,
-                    new SolidBrush(Color.Black), nodeSelectionsPrefixRect, format);
+                    Brushes.Black, nodeSelectionsPrefixRect, format);
 
                 //      print the node selections
                 //      increment the x point by the width of Model
@@ -378,7 +379,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
                     modelPoint.Y);
                 RectangleF nodeSelectionsRect = new RectangleF(nodeSelectionsStrPoint, nodeSelectionsSize);
                 format.Alignment = StringAlignment.Near;
-                g.DrawString(nodeSelectionsStr, printFont, new SolidBrush(Color.Black), nodeSelectionsRect, format);
+                g.DrawString(nodeSelectionsStr, printFont, Brushes.Black, nodeSelectionsRect, format);
 
                 // increment the size for drawing the margin header
                 size = new SizeF(size.Width, size.Height +
@@ -392,7 +393,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
             RectangleF caseRect = new RectangleF(casePoint, caseWidth);
             format.Alignment = StringAlignment.Near;
             g.DrawString("Case(s): ", printFont,
-                new SolidBrush(Color.Black), caseRect, format);
+                Brushes.Black, caseRect, format);
 
             // now print the cases
             // increment the x point by the width of Cases
@@ -408,12 +409,12 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 
                 Array.Sort(keys, values);
 
-                foreach (string value in values)
+                for (int i = 0; i < values.Length; i++)
                 {
                     if (caseStr != "") caseStr += ", ";
                     // Each case is printed as its key, a dash and its name, for example "3 -
                     // Base".
-                    caseStr += keys[Array.IndexOf(values, value)] + " - " + value;
+                    caseStr += keys[i] + " - " + values[i];
                 }
             }
 
@@ -424,7 +425,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
                 casePoint.Y);
             RectangleF caseValuesRect = new RectangleF(caseStrPoint, caseSize);
             format.Alignment = StringAlignment.Near;
-            g.DrawString(caseStr, printFont, new SolidBrush(Color.Black), caseValuesRect, format);
+            g.DrawString(caseStr, printFont, Brushes.Black, caseValuesRect, format);
 
             // increment the size for drawing the margin header
             size = new SizeF(size.Width, size.Height +
@@ -441,7 +442,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 
                 format.Alignment = StringAlignment.Near;
                 g.DrawString("Periods(s): ", printFont,
-                    new SolidBrush(Color.Black), periodSelectionsPrefixRect, format);
+                    Brushes.Black, periodSelectionsPrefixRect, format);
 
                 //      print the period selections
                 //      increment the x point by the width of Periods
@@ -472,7 +473,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
                     periodPoint.Y);
                 RectangleF periodSelectionsRect = new RectangleF(periodSelectionsStrPoint, periodSelectionsSize);
                 format.Alignment = StringAlignment.Near;
-                g.DrawString(periodSelectionsStr, printFont, new SolidBrush(Color.Black), periodSelectionsRect, format);
+                g.DrawString(periodSelectionsStr, printFont, Brushes.Black, periodSelectionsRect, format);
 
                 // increment the size for drawing the margin header
                 size = new SizeF(size.Width, size.Height +
@@ -489,6 +490,9 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
             rect.Y += (int)size.Height + 4;
             rect.Height -= (int)size.Height + 4;
 
+            titleFont.Dispose();
+            printFont.Dispose();
+            format.Dispose();
             return rect;
         }
 

@@ -332,7 +332,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 						((int)kpiLevel + 1) .ToString() + "-" + kpiLevel .ToString(), 
 						color, 
 						color, 
-						(Font)lvwErrDistrib.Font.Clone());
+						lvwErrDistrib.Font);
 					this.columnTypeArr[nColumn++] = typeof(string);
 
 					item.SubItems.Add("");
@@ -412,7 +412,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 								((int)kpiLevel + 1) .ToString() + "-" + kpiLevel .ToString(), 
 								color, 
 								color, 
-								(Font)lvwErrDistrib.Font.Clone());
+								lvwErrDistrib.Font);
 							this.columnTypeArr[nColumn++] = typeof(string);
 
 							item.SubItems.Add(r["Value"] .ToString());

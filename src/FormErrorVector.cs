@@ -187,8 +187,14 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 					MdiParent.ErrorVectorCache.DataObjectFactory = this.oleDbDataObjectFactory;
 					MdiParent.ErrorVectorCache.Connection = this.dbConnection;
 
-					MdiParent.ErrorVectorCache.CreateDataSource();
-					CloseDatabaseConnection();
+					try
+					{
+						MdiParent.ErrorVectorCache.CreateDataSource();
+					}
+					finally
+					{
+						CloseDatabaseConnection();
+					}
 				}
 			}
 		}
@@ -383,7 +389,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 							((int)kpiLevel + 1) .ToString() + "-" + kpiLevel .ToString(), 
 							color, 
 							color, 
-							(Font)lvwErrVector.Font.Clone());
+							lvwErrVector.Font);
 						this.columnTypeArr[nColumn++] = typeof(string);
 
 						item.SubItems.Add(status);

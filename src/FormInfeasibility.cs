@@ -374,7 +374,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
           backColor = color;
           // The text is the level's enum value plus one, then its name.
           infeasibilityItem.SubItems.Add(((int)levelFlag + 1).ToString() + "-" + levelFlag.ToString(),
-            color, backColor, (Font)lvwInfeas.Font.Clone());											
+            color, backColor, lvwInfeas.Font);											
           columnTypeArr[j++] = typeof(string);
         }
       }

@@ -364,7 +364,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 					}
 					// The text is the level number plus one and its name, so the enum order gives
 					// text that sorts by severity as a string.
-					kpi.SubItems.Add( ((int)mostSevereLevel + 1) + "-" + mostSevereLevel, color,color, (Font)lvwKPIs.Font.Clone()  ); //just add richtext to make it looked good (not needed)
+					kpi.SubItems.Add( ((int)mostSevereLevel + 1) + "-" + mostSevereLevel, color,color, lvwKPIs.Font  ); //just add richtext to make it looked good (not needed)
 					columnTypeArr[index++] = typeof(string);
 					kpi.SubItems.Add(kpiVal.SolutionValue.ToString("F", numberFormat));
 					columnTypeArr[index++] = typeof(double);

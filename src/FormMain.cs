@@ -1471,7 +1471,10 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 
 
             }
-            catch { }
+            catch (Exception e)
+            {
+                MessageBox.Show(Properties.Resources.Error + ": " + e.ToString());
+            }
         }
 
         /// <summary>
@@ -1825,7 +1828,10 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
                     cboSolution.SelectedIndex = 1;
                 }
             }
-            catch { }
+            catch (Exception e)
+            {
+                MessageBox.Show(Properties.Resources.Error + ": " + e.ToString());
+            }
         }
 
 		#region Windows Form Designer generated code
@@ -2488,7 +2494,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
                             errorCaseIDs.Add(sa[0]);
                         }
 
-                        if (!errorKpis.Contains(sa[1]))
+                        if (!errorKpis.Contains(Global.GetKpiDescription(sa[1])))
                         {
                             errorKpis.Add(Global.GetKpiDescription(sa[1]));
                         }
@@ -2504,7 +2510,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
                             errorCaseIDs.Add(sa[0]);
                         }
 
-                        if (!errorKpis.Contains(sa[1]))
+                        if (!errorKpis.Contains(Global.GetKpiDescription(sa[1])))
                         {
                             errorKpis.Add(Global.GetKpiDescription(sa[1]));
                         }
@@ -2520,7 +2526,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
                             errorCaseIDs.Add(sa[0]);
                         }
 
-                        if (!errorKpis.Contains(sa[1]))
+                        if (!errorKpis.Contains(Global.GetKpiDescription(sa[1])))
                         {
                             errorKpis.Add(Global.GetKpiDescription(sa[1]));
                         }

@@ -130,9 +130,9 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor {
 
 		private void LoadData() {
 			try {
-				// Data already loaded is not reloaded here. Any exception while loading is
-				// swallowed, so the list shows whatever MultiPathView already holds, or nothing
-				// when it is null.
+				// Data already loaded is not reloaded here. An exception while loading is shown,
+				// and the list shows whatever MultiPathView already holds, or nothing when it is
+				// null.
 				if(!this.MdiParent.WarnLogScanner.IsLoadDataValid) {
 					// Not being controlled
 					Hashtable slate = this.MdiParent.Selected_Nodes;
@@ -142,7 +142,9 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor {
 					this.MdiParent.WarnLogScanner.LoadData(null, slate,
 						htPeriods, htCases);
 				}
-			} catch {}
+			} catch(Exception e) {
+				MessageBox.Show(Resources.Error + ": " + e.ToString());
+			}
 		}
 
 		private void PopulateListView() {
@@ -189,7 +191,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor {
 						// Shows the level's ordinal plus one, a dash and the level name.
 						lvi.SubItems.Add(((int)resultLevel + 1).ToString() +
               "-" + resultLevel.ToString(),
-							color, color, (Font) lvwMultiPath.Font.Clone());	
+							color, color, lvwMultiPath.Font);	
 						columnTypeArr[index ++] = typeof(System.String);
 					}
 				}

@@ -118,10 +118,11 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor {
 
 			DataView dv = MdiParent.pimsPCapacityDataSrc.DataMMView;
 
-			// An empty view returns before the list is cleared, so earlier columns and items stay
-			// on screen.
+			// An empty view clears the list and returns.
 			if(dv == null || dv.Count == 0) {
 				this.MdiParent.DisablePCapacityNote();
+				lvwMM.Items.Clear();
+				lvwMM.Columns.Clear();
 				return;
 			} else {
 				// With data present and no single solution selected (-1), the form closes instead
@@ -294,8 +295,9 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor {
 						}
 					} 
 
-					// The control form lists every level regardless of colorChoice.
-					if(!IsControlForm && 
+					// The control form lists every level regardless of colorChoice, and so does the
+					// all-data display for its white rows.
+					if(!IsControlForm && level != KPILevel.White &&
 						!((level == KPILevel.Green &&
 						(colorChoice & ColorChoice.Green) == ColorChoice.Green) ||
 						(level == KPILevel.Yellow &&
@@ -453,7 +455,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor {
 						itemIndex ++;
 
 						// KPI: 
-						lvi.SubItems.Add(result, color, color, (Font) lvwMM.Font.Clone());
+						lvi.SubItems.Add(result, color, color, lvwMM.Font);
 						prevResult = result;
 						itemIndex ++;
 

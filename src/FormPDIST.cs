@@ -219,11 +219,11 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor {
                 "-" + level.ToString());
 							lvi.ForeColor = color;
 							lvi.BackColor = color;
-							lvi.Font = (Font) lvwPDIST.Font.Clone();
+							lvi.Font = lvwPDIST.Font;
 							lvi.UseItemStyleForSubItems = false;
 						} else {
 							lvi.SubItems.Add(((int)level + 1).ToString() +
-								"-" + level.ToString(), color, color, (Font) lvwPDIST.Font.Clone());
+								"-" + level.ToString(), color, color, lvwPDIST.Font);
 						}
 
 						columnTypeArr[index ++] = typeof(System.String);

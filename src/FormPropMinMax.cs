@@ -265,7 +265,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
                         // equal, so the cell appears as a solid block of the row colour.
                         lvwItem.SubItems.Add(((int)result + 1).ToString() + "-" +
                             result.ToString(),
-                            rowColor, rowColor, (Font)lvwPropMM.Font.Clone());
+                            rowColor, rowColor, lvwPropMM.Font);
                         columnTypeArr[i++] = typeof(string);
                         lvwItem.SubItems.Add(drv["Condition"].ToString());
                         columnTypeArr[i++] = typeof(string);

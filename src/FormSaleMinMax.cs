@@ -307,11 +307,11 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
                             rowColor = Color.White;
                         }
 
-                        // White rows never pass this filter, so rows with a zero marginal value
-                        // reach the list only on a control form.
+                        // White rows, which only the all-data display keeps, always pass.
                         if (!this.IsControlForm)
                         {
-                            if ((result == KPILevel.Green &&
+                            if (result == KPILevel.White ||
+                                (result == KPILevel.Green &&
                                 (this.colorChoice & ColorChoice.Green) == ColorChoice.Green) ||
                                 (result == KPILevel.Yellow &&
                                 (this.colorChoice & ColorChoice.Yellow) == ColorChoice.Yellow) ||
@@ -449,7 +449,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
                             columnCount++;
                             // Fore and back colour are equal, so the type cell appears as a solid
                             // block of the row colour.
-                            lvwItem.SubItems.Add(lpFileNameType, rowColor, rowColor, (Font)lvwMM.Font.Clone());
+                            lvwItem.SubItems.Add(lpFileNameType, rowColor, rowColor, lvwMM.Font);
                             sale_val = lpFileNameType;
                             columnCount++;
                             // The cell shows four decimals, but activity_val keeps the raw text

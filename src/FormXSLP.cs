@@ -196,7 +196,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 						// Shows the 1-based level number plus its name. Fore and back colour are
 						// equal, so the cell shows as a solid block.
 						lvwItem.SubItems.Add(((int)result + 1).ToString() + "-" + result.ToString(),
-                            rowColor, rowColor, (Font)lvwXSLP.Font.Clone());
+                            rowColor, rowColor, lvwXSLP.Font);
 						columnTypeArr[i++] = typeof(string);
 					}
 				}

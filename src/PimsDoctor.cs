@@ -144,8 +144,11 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 
 			string title = "Solution Evaluation"; 
 
-			// Raises the SetTitle event directly; it throws if no handler is attached.
-			this.SetTitle(ref title);
+			// Raises the SetTitle event when the host has attached a handler.
+			if (this.SetTitle != null)
+			{
+				this.SetTitle(ref title);
+			}
 
 			this.ShowInternal();
 		}

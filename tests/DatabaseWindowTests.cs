@@ -84,6 +84,9 @@ INSERT INTO PrPrimalColumn VALUES (2, 2, 1, 1, 'RBAL', 'UL', 2.5), (2, 1, 1, 1, 
 				Assert.Equal(new[] { "1", "2", "1", "2" }, Window.Column(rows, 0));
 				Assert.Equal(new[] { "MIN", "MIN", "MAX", "FIX" }, Window.Column(rows, 2));
 				Assert.Equal(new[] { "Red", "Red", "Green", "Yellow" }, window.Colours(child, 2));
+				// All data adds the limit without a marginal value as a white row.
+				window.Ui(() => { window.Form.DisplayType = KPIDisplayType.AllData; child.Refresh(); });
+				Assert.Equal(new[] { "Red", "Red", "White", "Green", "Yellow" }, window.Colours(child, 2));
 
 				window.Ui(() => window.Find<CheckBox>("cboxShowStatistics").Checked = true);
 				window.Apply();

@@ -198,6 +198,11 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.Tests
 				window.Close();
 				Assert.True(window.Form.IsDisposed);
 			}
+			// A host that sets no title still gets the window.
+			using (Window window = new Window(DatabaseWindowTests.Kpis, null, true))
+			{
+				Assert.Contains("UIReady", window.HostCalls);
+			}
 		}
 	}
 }
