@@ -178,7 +178,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
             // create left top starting point
             float left = bounds.Left, top = bounds.Top;
 
-            gr.DrawLine(new Pen(Color.Black, 1), left, top, left + size.Width, top);
+            gr.DrawLine(Pens.Black, left, top, left + size.Width, top);
 
             // Move entity data downwards
             bool more_columns = true;
@@ -191,10 +191,10 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
                 {
                     col = listView.Columns[i];
 
-                    gr.DrawLine(new Pen(Color.Black, 1), left, top, left, top + header_height);
+                    gr.DrawLine(Pens.Black, left, top, left, top + header_height);
                     if (i == listView.Columns.Count - 1)
                     {
-                        gr.DrawLine(new Pen(Color.Black, 1), left + head_widths[i], top,
+                        gr.DrawLine(Pens.Black, left + head_widths[i], top,
                             left + head_widths[i], top + header_height);
                     }
 
@@ -246,7 +246,8 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 
                     // Draw the string onto page
                     gr.DrawString(s2, header_font,
-                        new SolidBrush(Color.Black), str_rect, str_format);
+                        Brushes.Black, str_rect, str_format);
+                    str_format.Dispose();
 
                     // Move to the next column.
                     left += head_widths[i];
@@ -260,15 +261,19 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
                 if (top >= bounds.Bottom)
                 {
                     // When the wrapped header lines alone reach the bottom of the page, the page
-                    // is still finished and no further page is requested.
+                    // is finished and no further page is requested.
                     listView.lastPrintLine = 0;
                     e.HasMorePages = false;
+                    header_font.Dispose();
+                    content_font.Dispose();
+                    return;
                 }
             }
 
-            gr.DrawLine(new Pen(Color.Black, 1), left, top, left + size.Width, top);
+            gr.DrawLine(Pens.Black, left, top, left + size.Width, top);
 
             string[] subs = new string[listView.Columns.Count];
+            int firstLine = listView.lastPrintLine;
             // Print new page for the remaining items in listview
             for (int i = listView.lastPrintLine; i < listView.Items.Count; i++)
             {
@@ -276,14 +281,14 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
                 for (int j = 0; j < listView.Columns.Count; j++)
                 {
                     // This reads one subitem per column. A row with fewer subitems than there are
-                    // columns throws here.
-                    subs[j] = lvi.SubItems[j].Text;
+                    // columns prints its missing cells empty.
+                    subs[j] = (j < lvi.SubItems.Count) ? lvi.SubItems[j].Text : "";
                 }
 
                 // draw the list item
                 more_columns = true;
 
-                gr.DrawLine(new Pen(Color.Black, 1), left, top, left + size.Width, top);
+                gr.DrawLine(Pens.Black, left, top, left + size.Width, top);
                 while (more_columns)
                 {
                     more_columns = false;
@@ -291,10 +296,10 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
                     {
                         col = listView.Columns[j];
 
-                        gr.DrawLine(new Pen(Color.Black, 1), left, top, left, top + content_height);
+                        gr.DrawLine(Pens.Black, left, top, left, top + content_height);
                         if (j == listView.Columns.Count - 1)
                         {
-                            gr.DrawLine(new Pen(Color.Black, 1), left + head_widths[j], top,
+                            gr.DrawLine(Pens.Black, left + head_widths[j], top,
                                 left + head_widths[j], top + content_height);
                         }
 
@@ -338,7 +343,8 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 
                         // Draw the string onto page
                         gr.DrawString(s2, content_font,
-                            new SolidBrush(Color.Black), str_rect, str_format);
+                            Brushes.Black, str_rect, str_format);
+                        str_format.Dispose();
 
                         // Move to the next column.
                         left += head_widths[j];
@@ -357,6 +363,12 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
                         // We've reached the end of the available space.
                         // Force a new NewPage event which will reprint headers.
                         listView.lastPrintLine = i + 1;
+                        // When the page fills while the current row still has wrapped text
+                        // left, that row is printed again from its start on the next page, not
+                        // resumed halfway through; a row that began this page is not, since it
+                        // would not fit on any page.
+                        if (more_columns && i > firstLine)
+                            listView.lastPrintLine = i;
                         if (listView.lastPrintLine == listView.Items.Count)
                         {
                             // Every item has been printed, so the index is reset to 0 and the next
@@ -366,22 +378,21 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
                         }
                         else
                         {
-                            // When the page fills while the current row still has wrapped text
-                            // left, that row is printed again from its start on the next page, not
-                            // resumed halfway through.
-                            if (more_columns) // more columns - take one value away because it has been incremented - but should be done again
-                                listView.lastPrintLine = i;
-                            gr.DrawLine(new Pen(Color.Black, 1), left, top, left + size.Width, top);
+                            gr.DrawLine(Pens.Black, left, top, left + size.Width, top);
                             e.HasMorePages = true;
+                            header_font.Dispose();
+                            content_font.Dispose();
                             return;
                         }
                     }
                 }
-                gr.DrawLine(new Pen(Color.Black, 1), left, top, left + size.Width, top);
+                gr.DrawLine(Pens.Black, left, top, left + size.Width, top);
             }
 
             listView.lastPrintLine = 0;
             e.HasMorePages = false;
+            header_font.Dispose();
+            content_font.Dispose();
         }
 	    #endregion
 

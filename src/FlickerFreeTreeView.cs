@@ -20,6 +20,12 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 		public FlickerFreeTreeView() : base()
 		{
 		}
+
+		protected override void OnBackColorChanged(System.EventArgs e)
+		{
+			drawingDB = null;
+			base.OnBackColorChanged(e);
+		}
     /// <summary>
     /// Override WndProc to provide DoubleBuffering
     /// </summary>
@@ -30,7 +36,8 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 			{
 				//Display, manage scroll bars...
 				case WM_PAINT:
-					// The buffer is made on the first paint and keeps the BackColor it read then.
+					// The buffer is made on the first paint with the BackColor of then, and made
+					// again after the BackColor changes.
 					if (drawingDB == null)
 					{
 						drawingDB = new DoubleBuffer(this,
@@ -58,8 +65,8 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 		public static void Highlight(TreeNode node)
 		{
 			// The node must already belong to a tree view, or node.TreeView is null and this
-			// throws. Each node gets its own font copy.
-			Font hFont = (Font)node.TreeView.Font.Clone();
+			// throws. Each node takes the tree's font.
+			Font hFont = node.TreeView.Font;
 			node.ForeColor = Color.Red;
 			node.NodeFont = hFont;
 		}	
@@ -70,7 +77,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 		/// <param name="node"> Node to disable</param>
 		public static void Disable(TreeNode node)
 		{
-			Font hFont = (Font)node.TreeView.Font.Clone();
+			Font hFont = node.TreeView.Font;
 			node.ForeColor = Color.Gray;
 			node.NodeFont = hFont;
 		}
@@ -96,7 +103,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 		/// <param name="node">Node to restore</param>
 		public static void Restore(TreeNode node)
 		{	
-			Font hFont = (Font)node.TreeView.Font.Clone();
+			Font hFont = node.TreeView.Font;
 			// This takes the tree's current ForeColor, not the color the node had before.
 			node.ForeColor = node.TreeView.ForeColor;
 			node.NodeFont = hFont;

@@ -33,8 +33,8 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 		}
 
 		/// <summary>
-		/// Only this constructor sets sortDescending; the others leave it false, so their
-		/// per-column arrays never affect direction.
+		/// Only this constructor sets sortDescending; the others leave it false and set the
+		/// direction of each column from their per-column arrays.
 		/// </summary>
 		public ListViewItemComparer(Type[] columnTypeArr, bool sortDescending, int column) 
 		{
@@ -59,6 +59,10 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 		{
 			ListViewItem itemX = (ListViewItem)x;
 			ListViewItem itemY = (ListViewItem)y;
+			if (sortDescendingArr != null && col < sortDescendingArr.Length)
+			{
+				signVal = sortDescendingArr[col] ? -1 : 1;
+			}
 			// Null items, missing subitems and parse failures all compare as equal rather than
 			// throwing out of the sort.
 			if (itemX == null)

@@ -214,7 +214,9 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 			hOldBitmap=Win32.SelectObject(hDrawingDC, hBitmap);
 			// The buffer is pre-filled with the background color because WM_ERASEBKGND is
 			// suppressed by the caller.
-			Win32.FillRect(hDrawingDC, ref rect, Win32.CreateSolidBrush(bkColor));
+			IntPtr hBrush = Win32.CreateSolidBrush(bkColor);
+			Win32.FillRect(hDrawingDC, ref rect, hBrush);
+			Win32.DeleteObject(hBrush);
 
 			//Create message to pass to window on the WinProc
 			//so she could paint on our buffer

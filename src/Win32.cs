@@ -128,7 +128,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 			public IntPtr hdi_hbm;
 			public int hdi_cchTextMax;
 			public int hdi_fmt;
-			public int hdi_lParam;
+			public IntPtr hdi_lParam;
 			public int hdi_iImage;
 			public int hdi_iOrder;
 			/// <summary>

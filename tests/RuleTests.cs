@@ -1,5 +1,8 @@
 using System;
 using System.Collections;
+using System.Drawing;
+using System.Drawing.Printing;
+using System.Linq;
 using System.Windows.Forms;
 using Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource;
 using Xunit;
@@ -69,6 +72,30 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.Tests
 		}
 
 		[Fact]
+		public void PrintedListsTakeShortRowsAndEndAfterARowTallerThanAPage()
+		{
+			using (FlickerFreeListView list = new FlickerFreeListView())
+			using (Bitmap bitmap = new Bitmap(200, 200))
+			using (Graphics graphics = Graphics.FromImage(bitmap))
+			{
+				list.Columns.Add("Case", 50);
+				list.Columns.Add("Message", 50);
+				list.Items.Add("1");
+				list.Items.Add(new ListViewItem(new[] { "2", string.Join(" ", Enumerable.Repeat("word", 100)) }));
+				PrintPageEventArgs page;
+				int pages = 0;
+				do
+				{
+					page = new PrintPageEventArgs(graphics, new Rectangle(0, 0, 200, 100), new Rectangle(0, 0, 200, 200), null);
+					FlickerFreeListView.Print(null, page, list);
+					pages++;
+				}
+				while (page.HasMorePages && pages < 10);
+				Assert.Equal(2, pages);
+			}
+		}
+
+		[Fact]
 		public void ComparerOrdersByColumnTypeAndDirection()
 		{
 			ListViewItem nine = new ListViewItem(new[] { "b", "9", "" });
@@ -77,6 +104,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.Tests
 
 			Assert.True(new ListViewItemComparer(types, false, 1).Compare(nine, ten) < 0);
 			Assert.True(new ListViewItemComparer(types, true, 1).Compare(nine, ten) > 0);
+			Assert.True(new ListViewItemComparer(types, new[] { false, true, false }, 1).Compare(nine, ten) > 0);
 			Assert.True(new ListViewItemComparer(types, false, 0).Compare(nine, ten) > 0);
 			// An empty number sorts below every value.
 			Assert.True(new ListViewItemComparer(types, false, 2).Compare(nine, ten) < 0);
