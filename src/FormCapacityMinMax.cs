@@ -465,7 +465,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
                     colIndex++;
 
                     // Fore and back color are both the level color, so the result cell shows as a
-                    // solid block of that color. Each cell gets its own clone of the list font.
+                    // solid block of that color. Each cell uses the list font.
                     item.SubItems.Add(result, color, color, lvwMM.Font);
                     prevResult = result;
                     colIndex++;

@@ -327,7 +327,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 
 					// Fore and back colour are the same, so the cell shows as a solid block of the
 					// level's colour. The text is the level's numeric value plus one, then its
-					// name. Each cell gets its own font copy.
+					// name. Each cell uses the list font.
 					item.SubItems.Add(
 						((int)kpiLevel + 1) .ToString() + "-" + kpiLevel .ToString(), 
 						color, 

@@ -324,10 +324,6 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource
 				else
 					strFilterErrorCase = strFilterErrorCase + " OR (" + f + ")";
 			}
-
-			// With no threshold conditions no case crosses a red level.
-			if(strFilterErrorCase == "")
-				return new string[0][];
 			
 			if(strFilter != "")
                 strQuery = "WHERE (" + strFilter + ")" ;
@@ -339,6 +335,9 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource
 				else
 				    strQuery = strQuery + " AND (" + strFilterErrorCase + ")" ;	  
 			}
+			// With no threshold conditions no case crosses a red level.
+			else
+				return new string[0][];
 
 			
 			string sql = "SELECT DISTINCT PrKpiValue.CaseID, PrKpi.Tag, PrKpi.ReportOrder FROM PrKpiValue INNER JOIN PrKpi ON (PrKpiValue.NodeID = PrKpi.NodeID AND PrKpiValue.KpiID = PrKpi.KpiID AND PrKpiValue.SolutionID = PrKpi.SolutionID AND PrKpiValue.CaseID = PrKpi.CaseID) " + strQuery +" ORDER BY PrKpi.ReportOrder, PrKpiValue.CaseID ASC";
