@@ -72,11 +72,7 @@ namespace PimsDoctorExample
 				handleNew = handleOld != 0 ? handleOld : nextHandle++;
 				Console.WriteLine("OpenInfeasibilityWindow " + handleOld + " -> " + handleNew);
 			};
-			doctor.SetCurrentCase += delegate(out uint currentCase)
-			{
-				currentCase = 1;
-				Console.WriteLine("SetCurrentCase -> 1");
-			};
+			doctor.SetCurrentCase += delegate(ref uint currentCase) { Console.WriteLine("SetCurrentCase " + currentCase); };
 			doctor.SetWindowHandle += delegate(uint handle) { Console.WriteLine("SetWindowHandle " + handle); };
 			doctor.SetTitle += delegate(ref string title) { Console.WriteLine("SetTitle " + title); };
 			doctor.CloseMe += delegate { Console.WriteLine("CloseMe"); Application.Exit(); };

@@ -29,7 +29,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
     /// Callback to set the current case
     /// </summary>
     /// <param name="nCurrentCase">the current case</param>
-    public delegate void SetCurrentCaseCallback(out uint nCurrentCase);
+    public delegate void SetCurrentCaseCallback(ref uint nCurrentCase);
 
     /// <summary>
     /// Callback to set the window title

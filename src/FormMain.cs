@@ -2807,7 +2807,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
                         break;
                     }
                 }
-                setCurrentCase(out caseID);
+                setCurrentCase(ref caseID);
             }
 
             // Disable PropMMNoteForm if Statistics 

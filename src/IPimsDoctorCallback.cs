@@ -27,7 +27,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 
         void SetTitle(ref string title);
 
-        void SetCurrentCase(out uint nCurrentCase);
+        void SetCurrentCase(ref uint nCurrentCase);
 
         void CloseMe();
 

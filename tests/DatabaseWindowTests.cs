@@ -50,7 +50,7 @@ INSERT INTO PrPrimalColumn VALUES (2, 2, 1, 1, 'RBAL', 'UL', 2.5), (2, 1, 1, 1, 
 					Assert.Equal(new[] { "All periods", "1-P1" }, window.Find<ComboBox>("cboPeriod").Items.Cast<object>().Select(item => item.ToString()));
 				});
 				window.Apply();
-				Assert.Equal(2, window.HostCalls.Count(call => call == "SetCurrentCase"));
+				Assert.Equal(2, window.HostCalls.Count(call => call.StartsWith("SetCurrentCase")));
 			}
 		}
 

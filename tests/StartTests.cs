@@ -37,7 +37,7 @@ INSERT INTO PrKpiValue VALUES (2, 1, 1, 1, 3, 0.0), (2, 2, 1, 1, 3, 7.5);";
 					Assert.Equal("2", report.Items.Cast<ListViewItem>().Single().Text);
 					Assert.Equal("Streams out of balance", report.Columns[1].Text);
 				});
-				Assert.Equal(new[] { "UIReady", "SetCurrentCase" }, window.HostCalls);
+				Assert.Equal(new[] { "UIReady", "SetCurrentCase 1" }, window.HostCalls);
 			}
 		}
 	}

@@ -49,7 +49,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.Tests
 			doctor.ModelPath = ModelPath;
 			doctor.LpOptimizerLog = "lp.log";
 			doctor.WarnLog = "x.warn";
-			doctor.SetCurrentCase += delegate(out uint currentCase) { currentCase = 1; HostCalls.Add("SetCurrentCase"); loaded.Set(); };
+			doctor.SetCurrentCase += delegate(ref uint currentCase) { HostCalls.Add("SetCurrentCase " + currentCase); loaded.Set(); };
 			doctor.GetPDIST += delegate(ref string xml) { xml = PdistXml; HostCalls.Add("GetPDIST"); };
 			doctor.OpenSolutionStatusWindow += delegate(uint old, out uint handle) { handle = old + 7; HostCalls.Add("OpenSolutionStatusWindow " + old); };
 			doctor.OpenInfeasibilityWindow += delegate(uint old, out uint handle) { handle = old + 5; HostCalls.Add("OpenInfeasibilityWindow " + old); };
