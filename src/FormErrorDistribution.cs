@@ -271,7 +271,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 
 			// With no distribution warning, one Green placeholder row is shown, with only the
 			// Result cell filled. It appears only if Green is chosen.
-			if ((MdiParent.LpOptimizerLogScanner != null) && MdiParent.LpOptimizerLogScanner.NoErrDistribWarnning)
+			if ((MdiParent.LpOptimizerLogScanner != null) && MdiParent.LpOptimizerLogScanner.NoErrDistribWarning)
 			{
 				KPILevel kpiLevel = KPILevel.Green;
 				Color color = Color.Green;

@@ -80,7 +80,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.Tests
 
 			// The warning reads the log again, which the scan has let go.
 			scanner.AddTargetType(LpOptimizerLogScanner.TargetType.ErrDistrib);
-			Assert.False(scanner.NoErrDistribWarnning);
+			Assert.False(scanner.NoErrDistribWarning);
 		}
 
 		[Fact]

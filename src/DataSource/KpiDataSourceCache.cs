@@ -178,7 +178,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource
 		}
 
 
-		public KPIValueDataSrc KpiValueDataSourc
+		public KPIValueDataSrc KpiValueDataSrc
 		{			
 			get
 			{

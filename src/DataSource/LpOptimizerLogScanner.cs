@@ -1117,7 +1117,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource
 
 		#region Public Properties
 		public bool UseXSLP { set { useXSLP = value; } }
-		public bool NoErrDistribWarnning
+		public bool NoErrDistribWarning
 		{
 			get
 			{

@@ -19,8 +19,8 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource
 		/// </summary>
 		public override string GetSelectSQL() 
 		{
-            string strTable = " ";
-			string strTag = "PrStream, ";
+            string strColumns = " ";
+			string strTables = "PrStream, ";
 			string strWhere = " WHERE PrStream.SolutionID=PrPurchase.SolutionID";
             strWhere += " AND PrStream.CaseID=PrPurchase.CaseID";			
 			strWhere += " AND PrStream.NodeID=PrPurchase.NodeID";
@@ -30,8 +30,8 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource
 			{
 				// PeriodID is replaced by the period Tag, which is why BuildPeriodFilter compares
 				// tags.
-				strTable += "PrPeriod.Tag AS PeriodID, ";
-				strTag +=  "PrPeriod, ";
+				strColumns += "PrPeriod.Tag AS PeriodID, ";
+				strTables +=  "PrPeriod, ";
 			    strWhere += " AND PrPurchase.PeriodID=PrPeriod.PeriodID " ;
                 strWhere += " AND PrPurchase.SolutionID=PrPeriod.SolutionID " ;
                 strWhere += " AND PrPurchase.CaseID=PrPeriod.CaseID" ;
@@ -39,15 +39,15 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource
 
 			if(IsMultiPlantModel)
 			{				
-				strTable += "DM.ModelName, " ;
+				strColumns += "DM.ModelName, " ;
 				// DM merges depots and models so that a NodeID can match either; its ModelName is
 				// what BuildNodeFilter compares.
-				strTag += "( SELECT PrDepot.SolutionID, PrDepot.Description AS ModelName, PrDepot.DepotID AS ModelID FROM PrDepot UNION SELECT SolutionID, ModelName, ModelID FROM PrModel) DM, ";
+				strTables += "( SELECT PrDepot.SolutionID, PrDepot.Description AS ModelName, PrDepot.DepotID AS ModelID FROM PrDepot UNION SELECT SolutionID, ModelName, ModelID FROM PrModel) DM, ";
 				strWhere += " AND PrPurchase.NodeID=DM.ModelID";
 				strWhere += " AND PrPurchase.SolutionID=DM.SolutionID " ;
 			}
 
-            string sqlStr = "SELECT PrPurchase.SolutionID, PrPurchase.CaseID, " + strTable + " PrPurchase.StreamID, PrStream.Tag, PrPurchase.Activity, PrPurchase.MarginalValue, PrPurchase.MinValue, PrPurchase.MaxValue, PrPurchase.Description FROM " + strTag + GetTableName() + strWhere;
+            string sqlStr = "SELECT PrPurchase.SolutionID, PrPurchase.CaseID, " + strColumns + " PrPurchase.StreamID, PrStream.Tag, PrPurchase.Activity, PrPurchase.MarginalValue, PrPurchase.MinValue, PrPurchase.MaxValue, PrPurchase.Description FROM " + strTables + GetTableName() + strWhere;
             
 			return sqlStr;
 		}
@@ -76,9 +76,9 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource
 			
             ReadData();
 			
-			DataTable capTable = GetDataTable();
+			DataTable purchaseTable = GetDataTable();
 
-			if(capTable!=null)
+			if(purchaseTable!=null)
 			{	
 				string strOrderBy = "";
 				string strFilter = BuildFilter(selSolutions, selNodes, selPeriods, selCases);
@@ -101,7 +101,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource
 
 					strOrderBy =  "StreamID, " + strAdd + " Activity ASC";
 				}
-				DataMMView = new DataView( capTable, strFilter, strOrderBy ,DataViewRowState.CurrentRows); 				
+				DataMMView = new DataView( purchaseTable, strFilter, strOrderBy ,DataViewRowState.CurrentRows); 				
 			}
 		
 	

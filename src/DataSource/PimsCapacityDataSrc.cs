@@ -22,8 +22,8 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource
 		public override string GetSelectSQL() 
 		{
 			
-			string strTable = " ";
-			string strTag = "PrCapacity, ";
+			string strColumns = " ";
+			string strTables = "PrCapacity, ";
 			string strWhere = " WHERE PrCapacityLimit.SolutionID=PrCapacity.SolutionID ";
             strWhere += " AND PrCapacityLimit.CaseID=PrCapacity.CaseID";
 			strWhere += " AND PrCapacityLimit.CapacityID=PrCapacity.CapacityID";
@@ -32,25 +32,25 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource
 			if(IsMultiPeriodModel)
 			{
 				// PeriodID holds the period Tag, so BuildPeriodFilter matches on tags.
-				strTable += "PrPeriod.Tag AS PeriodID, ";
-				strTag +=  "PrPeriod, ";
+				strColumns += "PrPeriod.Tag AS PeriodID, ";
+				strTables +=  "PrPeriod, ";
 				strWhere += " AND PrCapacityLimit.PeriodID=PrPeriod.PeriodID";
 				strWhere += " AND PrCapacityLimit.SolutionID=PrPeriod.SolutionID " ;
                 strWhere += " AND PrCapacityLimit.CaseID=PrPeriod.CaseID" ;
 			}
 			if(IsMultiPlantModel)
 			{				
-				strTable += "DM.ModelName, " ;
+				strColumns += "DM.ModelName, " ;
 				// The derived table DM lets ModelID match either a depot or a model and supplies
 				// ModelName for filtering.
-				strTag += "( SELECT PrDepot.SolutionID, PrDepot.Description AS ModelName, PrDepot.DepotID AS ModelID FROM PrDepot UNION SELECT SolutionID, ModelName, ModelID FROM PrModel) DM, ";
+				strTables += "( SELECT PrDepot.SolutionID, PrDepot.Description AS ModelName, PrDepot.DepotID AS ModelID FROM PrDepot UNION SELECT SolutionID, ModelName, ModelID FROM PrModel) DM, ";
 				strWhere += " AND PrCapacityLimit.ModelID=DM.ModelID";
 				strWhere += " AND PrCapacityLimit.SolutionID=DM.SolutionID "  ;
                 strWhere += " AND PrCapacityLimit.SolutionID=PrCapacity.SolutionID " ;
                 strWhere += " AND PrCapacityLimit.ModelID=PrCapacity.ModelID";
 			}
             
-            string sqlStr = "SELECT PrCapacityLimit.SolutionID, PrCapacityLimit.CaseID, " + strTable + " PrCapacityLimit.ModelID, PrCapacityLimit.CapacityID, PrCapacityLimit.Activity, PrCapacityLimit.MarginalValue, PrCapacityLimit.MinValue, PrCapacityLimit.MaxValue, PrCapacity.Tag, PrCapacity.Description FROM " + strTag + GetTableName() + strWhere;
+            string sqlStr = "SELECT PrCapacityLimit.SolutionID, PrCapacityLimit.CaseID, " + strColumns + " PrCapacityLimit.ModelID, PrCapacityLimit.CapacityID, PrCapacityLimit.Activity, PrCapacityLimit.MarginalValue, PrCapacityLimit.MinValue, PrCapacityLimit.MaxValue, PrCapacity.Tag, PrCapacity.Description FROM " + strTables + GetTableName() + strWhere;
             return sqlStr;			
 		}
 

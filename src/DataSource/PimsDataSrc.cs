@@ -75,24 +75,24 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource
 		/// </summary>
 		public static string BuildCaseFilter(Hashtable selCases)
 		{
-			string strFiter="";
+			string strFilter="";
 
 			if(selCases != null )
 			{
 				
 				foreach(int caseID in selCases.Keys)
 				{
-					if(strFiter == "")
-						strFiter = "CaseID=" + caseID.ToString();
+					if(strFilter == "")
+						strFilter = "CaseID=" + caseID.ToString();
 					else
-						strFiter = strFiter + " OR CaseID=" + caseID.ToString();
+						strFilter = strFilter + " OR CaseID=" + caseID.ToString();
 				}
 			}
 			else
-				strFiter = "CaseID=" + Constant.UNKNOWN_VALUE.ToString();
+				strFilter = "CaseID=" + Constant.UNKNOWN_VALUE.ToString();
 
 
-			return strFiter ;
+			return strFilter ;
 		}
 
 
@@ -171,22 +171,22 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource
 		/// </summary>
 		public static string BuildNodeFilter(Hashtable selNodes)
 		{
-			string strFiter="";
+			string strFilter="";
 
 			if(selNodes != null )
 			{
 				foreach(int nodeID in selNodes.Keys)
 				{
-					if(strFiter == "")
-						strFiter = "ModelName='" + EscapeFilterValue(((Node)selNodes[nodeID]).Description) + "'";
+					if(strFilter == "")
+						strFilter = "ModelName='" + EscapeFilterValue(((Node)selNodes[nodeID]).Description) + "'";
 					else
-						strFiter = strFiter + " OR ModelName='" + EscapeFilterValue(((Node)selNodes[nodeID]).Description) + "'";
+						strFilter = strFilter + " OR ModelName='" + EscapeFilterValue(((Node)selNodes[nodeID]).Description) + "'";
 				}
 			}
 			else
-				strFiter = "ModelName='" + Constant.UNKNOWN_VALUE.ToString() + "'";
+				strFilter = "ModelName='" + Constant.UNKNOWN_VALUE.ToString() + "'";
 
-			return strFiter ;
+			return strFilter ;
 		}
 		/// <summary>
 		///  Build WHERE statement for period.

@@ -30,10 +30,10 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource
         {
             // The leading space keeps the optional columns apart from "CaseID," when they are
             // appended to the select list.
-            string tag = " ";
+            string columns = " ";
             // Tables are joined by listing them comma-separated; each optional table adds its
             // trailing comma so GetTableName() can come last without one.
-            string tableName = "PrProcessCapacity, ";
+            string tables = "PrProcessCapacity, ";
             string dmTablesCond = " WHERE PrProcessCapacityLimit.SolutionID=PrProcessCapacity.SolutionID ";
             dmTablesCond += " AND PrProcessCapacityLimit.ProcessCapacityID=PrProcessCapacity.ProcessCapacityID";
             dmTablesCond += " AND PrProcessCapacityLimit.CaseID=PrProcessCapacity.CaseID";
@@ -42,8 +42,8 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource
             // so single-period or single-plant models never reference PrPeriod or DM.
             if (IsMultiPeriodModel)
             {
-                tag += "PrPeriod.Tag AS PeriodID, ";
-                tableName += "PrPeriod, ";
+                columns += "PrPeriod.Tag AS PeriodID, ";
+                tables += "PrPeriod, ";
                 dmTablesCond += " AND PrProcessCapacityLimit.PeriodID=PrPeriod.PeriodID";
                 dmTablesCond += " AND PrProcessCapacityLimit.SolutionID=PrPeriod.SolutionID ";
                 dmTablesCond += " AND PrProcessCapacityLimit.CaseID=PrPeriod.CaseID";
@@ -51,10 +51,10 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource
 
             if (IsMultiPlantModel)
             {
-                tag += "DM.ModelName, ";
+                columns += "DM.ModelName, ";
                 // DM merges depots and models into one SolutionID/ModelName/ModelID set, so a
                 // limit row finds its name whether its ModelID is a depot or a model.
-                tableName += "( SELECT PrDepot.SolutionID, PrDepot.Description AS ModelName, PrDepot.DepotID AS ModelID FROM PrDepot UNION SELECT SolutionID, ModelName, ModelID FROM PrModel) DM, ";
+                tables += "( SELECT PrDepot.SolutionID, PrDepot.Description AS ModelName, PrDepot.DepotID AS ModelID FROM PrDepot UNION SELECT SolutionID, ModelName, ModelID FROM PrModel) DM, ";
                 dmTablesCond += " AND PrProcessCapacityLimit.ModelID=DM.ModelID";
                 dmTablesCond += " AND PrProcessCapacityLimit.SolutionID=DM.SolutionID ";
 
@@ -64,11 +64,11 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource
                 dmTablesCond += " AND PrProcessCapacityLimit.ModelID=PrProcessCapacity.ModelID";
             }
 
-            // Column order here follows the optional tag, so PeriodID and ModelName appear only
+            // The optional columns follow CaseID, so PeriodID and ModelName appear only
             // when the matching flag is set; the view's sort below relies on those names.
-            string sql = "SELECT PrProcessCapacityLimit.SolutionID, PrProcessCapacityLimit.CaseID, " + tag
+            string sql = "SELECT PrProcessCapacityLimit.SolutionID, PrProcessCapacityLimit.CaseID, " + columns
                         + " PrProcessCapacityLimit.ModelID, PrProcessCapacityLimit.ProcessCapacityID, PrProcessCapacityLimit.Activity, PrProcessCapacityLimit.MarginalValue, PrProcessCapacityLimit.MinValue, PrProcessCapacityLimit.MaxValue, PrProcessCapacity.Tag, PrProcessCapacity.Description FROM "
-                        + tableName + GetTableName() + dmTablesCond;
+                        + tables + GetTableName() + dmTablesCond;
             return sql;
         }
 
@@ -125,24 +125,24 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource
                 // capacity kept together.
                 if (showStatistics)
                 {
-                    string strPredix = " ";
+                    string strPrefix = " ";
 
                     if (IsMultiPeriodModel)
                     {
                         // Assignment rather than append is fine here because the prefix holds only
                         // a space at this point.
-                        strPredix = " PeriodID, ";
+                        strPrefix = " PeriodID, ";
                     }
 
                     if (IsMultiPlantModel)
                     {
-                        strPredix += " ModelName, ";
+                        strPrefix += " ModelName, ";
                     }
 
                     // Example for a multi-period, multi-plant model: "ProcessCapacityID,
                     // PeriodID,  ModelName,  Activity ASC", which groups by capacity, then period
                     // and plant, with activity ascending inside each group.
-                    strGroupBy = "ProcessCapacityID, " + strPredix + " Activity ASC";
+                    strGroupBy = "ProcessCapacityID, " + strPrefix + " Activity ASC";
                 }
 
                 //update the dataview's GroupByExpression

@@ -28,8 +28,8 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource
         /// <returns>a SQL select statement</returns>
         public override string GetSelectSQL()
         {
-            string tag = " ";
-            string tableName = "PrStream, ";
+            string columns = " ";
+            string tables = "PrStream, ";
             // Sales rows are joined to their stream on solution, case, node and stream, so a
             // StreamID alone never matches across cases or nodes.
             string dmTablesCond = " WHERE PrStream.SolutionID=PrSale.SolutionID";
@@ -40,8 +40,8 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource
             // column only in that case.
             if (IsMultiPeriodModel)
             {
-                tag += "PrPeriod.Tag AS PeriodID, ";
-                tableName += "PrPeriod, ";
+                columns += "PrPeriod.Tag AS PeriodID, ";
+                tables += "PrPeriod, ";
                 dmTablesCond += " AND PrSale.PeriodID=PrPeriod.PeriodID";
                 dmTablesCond += " AND PrSale.SolutionID=PrPeriod.SolutionID ";
                 dmTablesCond += " AND PrSale.CaseID=PrPeriod.CaseID";
@@ -49,10 +49,10 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource
 
             if (IsMultiPlantModel)
             {
-                tag += "DM.ModelName, ";
+                columns += "DM.ModelName, ";
                 // DM merges depots and models into one name set; a sale's NodeID may point at
                 // either.
-                tableName += "( SELECT PrDepot.SolutionID, PrDepot.Description AS ModelName, PrDepot.DepotID AS ModelID FROM PrDepot UNION SELECT SolutionID, ModelName, ModelID FROM PrModel) DM, ";
+                tables += "( SELECT PrDepot.SolutionID, PrDepot.Description AS ModelName, PrDepot.DepotID AS ModelID FROM PrDepot UNION SELECT SolutionID, ModelName, ModelID FROM PrModel) DM, ";
                 // Sales are keyed by NodeID rather than ModelID, so the plant name is matched on
                 // NodeID.
                 dmTablesCond += " AND PrSale.NodeID=DM.ModelID";
@@ -60,9 +60,9 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource
             }
             // PeriodID and ModelName are inserted after CaseID only when their joins are present,
             // matching the sort built in LoadData.
-            string sql = "SELECT PrSale.SolutionID, PrSale.CaseID, " + tag
+            string sql = "SELECT PrSale.SolutionID, PrSale.CaseID, " + columns
                         + " PrSale.StreamID, PrStream.Tag, PrSale.Activity, PrSale.MarginalValue, PrSale.MinValue, PrSale.MaxValue, PrSale.Description FROM "
-                        + tableName + GetTableName() + dmTablesCond;
+                        + tables + GetTableName() + dmTablesCond;
             return sql;
         }
 
@@ -116,21 +116,21 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource
                 // Without statistics the sort stays empty and rows keep table order.
                 if (showStatistics)
                 {
-                    string strPredix = " ";
+                    string strPrefix = " ";
 
                     if (IsMultiPeriodModel)
                     {
-                        strPredix = " PeriodID, ";
+                        strPrefix = " PeriodID, ";
                     }
 
                     if (IsMultiPlantModel)
                     {
-                        strPredix += " ModelName, ";
+                        strPrefix += " ModelName, ";
                     }
 
                     // Example for a multi-plant model only: "StreamID,  ModelName,  Activity ASC",
                     // grouping sales per stream and plant with activity ascending.
-                    strGroupBy = "StreamID, " + strPredix + " Activity ASC";
+                    strGroupBy = "StreamID, " + strPrefix + " Activity ASC";
                 }
 
                 //update the dataview's GroupByExpression
