@@ -204,8 +204,8 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource
 				ModelDelimiter modelDelimiter;
 				if (isMultiPlantModel)
 				{
-					Pie lastPie = null;
-					Regex regex = new Regex(@"COMMENCE PROCESSING MODEL[ \f\t\v]+([^\r\n]+)\r\n");
+					Piece lastPiece = null;
+					Regex regex = new Regex(ModelDelimiter.PATTERN);
 					for (Match match = regex.Match(buffer); match.Success; match = match.NextMatch())
 					{
 						string modelName = match.Groups[1].ToString();
@@ -213,7 +213,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource
 						{
 							modelDelimiter = new ModelDelimiter();
 							modelDelimiter.model = modelName;
-							modelDelimiter.pies = new ArrayList();
+							modelDelimiter.pieces = new ArrayList();
 							modelDelimiter.recursionDelimiters = new ArrayList();
 							modelDelimiterHT.Add(modelName, modelDelimiter);
 						}
@@ -222,47 +222,47 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource
 							modelDelimiter = (ModelDelimiter)modelDelimiterHT[modelName];
 						}
 
-						Pie pie = new Pie();
-						pie.startPos = match.Index;
+						Piece piece = new Piece();
+						piece.startPos = match.Index;
 						// Each model section runs to the next model header; the last one runs to
 						// the end of the buffer.
-						pie.endPos = buffer.Length - 1;
-						modelDelimiter.pies.Add(pie);
+						piece.endPos = buffer.Length - 1;
+						modelDelimiter.pieces.Add(piece);
 
-						if (lastPie != null)
+						if (lastPiece != null)
 						{
-							lastPie.endPos = match.Index - 1;
+							lastPiece.endPos = match.Index - 1;
 						}
-						lastPie = pie;
+						lastPiece = piece;
 					}
 				}
 				else
 				{
 					modelDelimiter = new ModelDelimiter();
-					modelDelimiter.pies = new ArrayList();
+					modelDelimiter.pieces = new ArrayList();
 					modelDelimiter.recursionDelimiters = new ArrayList();
-					Pie pie = new Pie();
-					pie.startPos = 0;
-					pie.endPos = buffer.Length - 1;
-					modelDelimiter.pies.Add(pie);
+					Piece piece = new Piece();
+					piece.startPos = 0;
+					piece.endPos = buffer.Length - 1;
+					modelDelimiter.pieces.Add(piece);
 
 					modelDelimiterHT.Add(modelDelimiter.model, modelDelimiter);
 				}
 
 				foreach (ModelDelimiter md in modelDelimiterHT.Values)
 				{
-					foreach (Pie pie in md.pies)
+					foreach (Piece piece in md.pieces)
 					{
-						startPos = pie.startPos;
-						lengthToScan = pie.endPos - pie.startPos + 1;
-						Regex regex = new Regex(@"BUILDING RECURSION DATA[ \f\t\v]+([^\r\n]+)\r\n");
+						startPos = piece.startPos;
+						lengthToScan = piece.endPos - piece.startPos + 1;
+						Regex regex = new Regex(RecursionDelimiter.PATTERN);
 						for (Match match = regex.Match(buffer, startPos, lengthToScan); match.Success;
 							match = match.NextMatch())
 						{
 							RecursionDelimiter recursionDelimiter = new RecursionDelimiter();
 
 							recursionDelimiter.startPos = match.Index;
-							recursionDelimiter.endPos = pie.endPos;
+							recursionDelimiter.endPos = piece.endPos;
 							recursionDelimiter.periodDelimiters = new ArrayList();
 
 							if (md.recursionDelimiters.Count > 0)
@@ -271,8 +271,8 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource
 									md.recursionDelimiters.Count - 1];
 
 								// Only shrinks the previous range, so a recursion that started in
-								// an earlier pie keeps the tighter end it already had from that
-								// pie.
+								// an earlier piece keeps the tighter end it already had from that
+								// piece.
 								if (prev.endPos > match.Index - 1)
 									prev.endPos = match.Index - 1;
 
@@ -415,7 +415,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource
 			{
 				caseDelimiters = new ArrayList();
 				CaseDelimiter caseDelimiter;
-				for (Match match = Regex.Match(buffer, @"COMMENCE PROCESSING CASE[ \f\t\v]+(\d+)"); match.Success;
+				for (Match match = Regex.Match(buffer, CaseDelimiter.PATTERN); match.Success;
 					match = match.NextMatch())
 				{
 					caseDelimiter = new CaseDelimiter();
@@ -464,9 +464,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource
 							startPos = ld.startPos;
 							lengthToScan = ld.endPos - ld.startPos + 1;
 							IterationDelimiter iterationDelimiter;
-							Regex regex2 = new Regex(@"(\d+)[ \f\t\v]+([-+]?[0-9]+\.[0-9]+" +
-								@"[eE][-+][0-9]{3}[ \f\t\v]+){4}" +
-								@"[-+]?[0-9]+\.?[0-9]*([eE][-+][0-9]{3})?");
+							Regex regex2 = new Regex(IterationDelimiter.PATTERN);
 							for (Match match = regex2.Match(buffer, startPos, lengthToScan); match.Success;
 								match = match.NextMatch())
 							{
@@ -513,8 +511,8 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource
 			if (!useXNLP)
 			{
 				Group group;
-				ArrayList failedCases1 = new ArrayList();
-				ArrayList failedCases2 = new ArrayList();
+				ArrayList propMMFailedCases = new ArrayList();
+				ArrayList errDistribFailedCases = new ArrayList();
 				
 				// Check property value at boundaries using the last pass of each case
 				Regex regexPropMMReal = new Regex(PATTERN_PROP_MM);
@@ -524,7 +522,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource
 					{
 						// Only the last pass of each case is checked, and a case is listed at most
 						// once in this list.
-						if (dr.isLastPass && !failedCases1.Contains(dr.caseID))
+						if (dr.isLastPass && !propMMFailedCases.Contains(dr.caseID))
 						{
 							startPos = dr.startPos;
 							// Only the text before the first period marker is scanned, so messages
@@ -537,7 +535,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource
 							Match match = regexPropMMReal.Match(buffer, startPos, lengthToScan);
 							if (match.Success)
 							{
-								failedCases1.Add(dr.caseID);
+								propMMFailedCases.Add(dr.caseID);
 							}
 						}
 					}
@@ -551,7 +549,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource
 					{
 						foreach (RecursionDelimiter dr in md.recursionDelimiters)
 						{
-							if (!failedCases2.Contains(dr.caseID))
+							if (!errDistribFailedCases.Contains(dr.caseID))
 							{
 								startPos = dr.startPos;
 								lengthToScan = (dr.periodDelimiters.Count > 0) ?
@@ -570,7 +568,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource
 									// to 1.0.
 									if (val > errDistribFilter)
 									{
-										failedCases2.Add(dr.caseID);
+										errDistribFailedCases.Add(dr.caseID);
 										break;
 									}
 								}
@@ -581,18 +579,18 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource
 
 				// A case can appear twice, once per error kind, since the two lists are built
 				// independently.
-				errForSolutions = new string[failedCases1.Count + failedCases2.Count][];
-				for (int i = 0; i < failedCases1.Count; i++)
+				errForSolutions = new string[propMMFailedCases.Count + errDistribFailedCases.Count][];
+				for (int i = 0; i < propMMFailedCases.Count; i++)
 				{
 					errForSolutions[i] = new string[2];
-					errForSolutions[i][0] = failedCases1[i].ToString();
-					errForSolutions[i][1] = "PROPERTYATMINMAX";
+					errForSolutions[i][0] = propMMFailedCases[i].ToString();
+					errForSolutions[i][1] = Constant.KPI_PROP_MM;
 				}
-				for (int i = 0; i < failedCases2.Count; i++)
+				for (int i = 0; i < errDistribFailedCases.Count; i++)
 				{
-					errForSolutions[failedCases1.Count+i] = new string[2];
-					errForSolutions[failedCases1.Count+i][0] = failedCases2[i].ToString();
-					errForSolutions[failedCases1.Count+i][1] = "ERRORDISTRIBUTION";
+					errForSolutions[propMMFailedCases.Count+i] = new string[2];
+					errForSolutions[propMMFailedCases.Count+i][0] = errDistribFailedCases[i].ToString();
+					errForSolutions[propMMFailedCases.Count+i][1] = Constant.KPI_ERROR_DIST;
 				}
 			}
 			else
@@ -639,7 +637,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource
 					{
 						errForSolutions[i] = new string[2];
 						errForSolutions[i][0] = failedCases[i].ToString();
-						errForSolutions[i][1] = "MAXINFEASIBILITY";
+						errForSolutions[i][1] = Constant.KPI_XSLP;
 					}
 				}
 			}
@@ -658,14 +656,14 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource
 			if (propMMTable == null)
 			{
 				propMMTable = new DataTable();
-				DataColumn colModelName = propMMTable.Columns.Add("ModelName", typeof(string));
-				DataColumn colPassID = propMMTable.Columns.Add("PassID", typeof(int));
-				DataColumn colCaseID = propMMTable.Columns.Add("CaseID", typeof(int));
-				DataColumn colPeriodTag = propMMTable.Columns.Add("PeriodTag", typeof(string));
-				DataColumn colPropertyTag = propMMTable.Columns.Add("PropertyTag", typeof(string));
-				DataColumn colStreamTag = propMMTable.Columns.Add("StreamTag", typeof(string));
-				DataColumn colResult = propMMTable.Columns.Add("Result", typeof(int));
-				DataColumn colCondition = propMMTable.Columns.Add("Condition", typeof(string));
+				propMMTable.Columns.Add("ModelName", typeof(string));
+				propMMTable.Columns.Add("PassID", typeof(int));
+				propMMTable.Columns.Add("CaseID", typeof(int));
+				propMMTable.Columns.Add("PeriodTag", typeof(string));
+				propMMTable.Columns.Add("PropertyTag", typeof(string));
+				propMMTable.Columns.Add("StreamTag", typeof(string));
+				propMMTable.Columns.Add("Result", typeof(int));
+				propMMTable.Columns.Add("Condition", typeof(string));
 			}
 			else
 			{
@@ -684,7 +682,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource
 
 					if (dr.isLastPass)
 					{
-						int failureCnt = -1;
+						int firstFailureRow = -1;
 
 						for (Match match = regexPropMMReal.Match(buffer, startPos, lengthToScan);
 							match.Success; match = match.NextMatch())
@@ -710,15 +708,15 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource
 							}
 							// Remembers the index of this pass's first failure row so the period
 							// check below looks only at rows added for this pass.
-							if (failureCnt < 0)
-								failureCnt = propMMTable.Rows.Count;
+							if (firstFailureRow < 0)
+								firstFailureRow = propMMTable.Rows.Count;
 
 							propMMTable.Rows.Add(new object[] { md.model, dr.passID, dr.caseID, periodTag,
 																propertyTag, streamTag, KPILevel.Red, value });
 						}
 						// With no failures every period of the last pass gets a green row;
 						// otherwise only periods without a red row get one.
-						if (failureCnt < 0)
+						if (firstFailureRow < 0)
 						{
 							foreach (PeriodDelimiter pd in dr.periodDelimiters)
 							{
@@ -732,7 +730,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource
 							{
 								bool found = false;
 
-								for (int i = failureCnt; i < propMMTable.Rows.Count; ++i)
+								for (int i = firstFailureRow; i < propMMTable.Rows.Count; ++i)
 								{
 									if (propMMTable.Rows[i]["PeriodTag"].ToString() == pd.periodTag)
 									{
@@ -790,13 +788,13 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource
 			if (errDistribTable == null)
 			{
 				errDistribTable = new DataTable();
-				DataColumn colModelName = errDistribTable.Columns.Add("ModelName", typeof(string));
-				DataColumn colPassID = errDistribTable.Columns.Add("PassID", typeof(int));
-				DataColumn colCaseID = errDistribTable.Columns.Add("CaseID", typeof(int));
-				DataColumn colPeriodTag = errDistribTable.Columns.Add("PeriodTag", typeof(string));
-				DataColumn colPropertyTag = errDistribTable.Columns.Add("PropertyTag", typeof(string));
-				DataColumn colStreamTag = errDistribTable.Columns.Add("StreamTag", typeof(string));
-				DataColumn colValue = errDistribTable.Columns.Add("Value", typeof(float));
+				errDistribTable.Columns.Add("ModelName", typeof(string));
+				errDistribTable.Columns.Add("PassID", typeof(int));
+				errDistribTable.Columns.Add("CaseID", typeof(int));
+				errDistribTable.Columns.Add("PeriodTag", typeof(string));
+				errDistribTable.Columns.Add("PropertyTag", typeof(string));
+				errDistribTable.Columns.Add("StreamTag", typeof(string));
+				errDistribTable.Columns.Add("Value", typeof(float));
 			}
 			else
 			{
@@ -849,10 +847,10 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource
 			if (xslpTable == null)
 			{
 				xslpTable = new DataTable();
-				DataColumn colCaseID = xslpTable.Columns.Add("CaseID", typeof(int));
-				DataColumn colIteration = xslpTable.Columns.Add("Iteration", typeof(string));
-				DataColumn colMessage = xslpTable.Columns.Add("Message", typeof(string));
-				DataColumn colResult = xslpTable.Columns.Add("Result", typeof(int));
+				xslpTable.Columns.Add("CaseID", typeof(int));
+				xslpTable.Columns.Add("Iteration", typeof(string));
+				xslpTable.Columns.Add("Message", typeof(string));
+				xslpTable.Columns.Add("Result", typeof(int));
 			}
 			else
 			{
@@ -1143,7 +1141,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource
 		#endregion  // Public Properties
 
 		#region Private classes
-		private class Pie
+		private class Piece
 		{
 			public int startPos;
 			public int endPos;
@@ -1171,7 +1169,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource
 		{
 			public const string PATTERN = @"COMMENCE PROCESSING MODEL[ \f\t\v]+([^\r\n]+)\r\n";
 			public string model = "";
-			public ArrayList pies;
+			public ArrayList pieces;
 			public ArrayList recursionDelimiters;
 		}
 

@@ -84,9 +84,9 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource
 				if ( multiPathTable == null )
 				{
 					multiPathTable = new DataTable();
-					DataColumn dcCaseID = multiPathTable.Columns.Add("CaseID", typeof(string));
-					DataColumn dcMessage = multiPathTable.Columns.Add("Message", typeof(string));
-					DataColumn dcResult = multiPathTable.Columns.Add("Result", typeof(int));
+					multiPathTable.Columns.Add("CaseID", typeof(string));
+					multiPathTable.Columns.Add("Message", typeof(string));
+					multiPathTable.Columns.Add("Result", typeof(int));
 				}
 			
 				Regex regex = new Regex(PATTERN_MULTIPATH);
@@ -266,9 +266,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource
 
 		public string[][] ScanForError(int solutionID)
 		{
-			string[][] failureRows = null;
-
-			return failureRows;
+			return null;
 		}
 
 		//
@@ -350,10 +348,10 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource
 			if ( xslpTable == null )
 			{
 				xslpTable = new DataTable();
-				DataColumn dcCaseID = xslpTable.Columns.Add("CaseID", typeof(int));
-				DataColumn dcIteration = xslpTable.Columns.Add("Iteration", typeof(string));
-				DataColumn dcMessage = xslpTable.Columns.Add("Message", typeof(string));
-				DataColumn dcResult = xslpTable.Columns.Add("Result", typeof(int));
+				xslpTable.Columns.Add("CaseID", typeof(int));
+				xslpTable.Columns.Add("Iteration", typeof(string));
+				xslpTable.Columns.Add("Message", typeof(string));
+				xslpTable.Columns.Add("Result", typeof(int));
 			}
 			else xslpTable.Clear();
 
@@ -365,7 +363,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource
 			{
 				Regex regexMaxInfeas = new Regex(PATTERN_MAX_INFEAS);
 				Match matchMaxInfeas;
-				bool foundMessage = true;
+				bool noMessageFound = true;
 
 				for ( int i = 0; i < cd.iterationDelimiters.Count; ++i )
 				{
@@ -376,9 +374,8 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource
 
 					for ( matchMaxInfeas = regexMaxInfeas.Match(buffer, startPos, length); matchMaxInfeas.Success; matchMaxInfeas = matchMaxInfeas.NextMatch() )
 					{
-						// The flag is true while nothing has been found, so clearing it suppresses
-						// the Green row.
-						foundMessage = false;
+						// A match clears the flag and so suppresses the Green row.
+						noMessageFound = false;
 
 						xslpTable.Rows.Add( new object[] { cd.caseID, 
 								id.iterationID.ToString(), 
@@ -387,7 +384,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource
 					}
 				}
 
-				if ( foundMessage )
+				if ( noMessageFound )
 					xslpTable.Rows.Add( new object[] { cd.caseID, "", "", KPILevel.Green } );
 			}
 
