@@ -114,7 +114,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource
 			{
 				arrRet[i] = new string[2];
 				arrRet[i][0] = rsltTbl.Rows[i]["CaseID"].ToString();
-				arrRet[i][1] = "ERRORVECTORATBOUND";
+				arrRet[i][1] = Constant.KPI_ERROR_VECTOR;
 			}
 			
 			return arrRet;

@@ -113,7 +113,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource
 						drKpiInfo.IsNull(colReportTag)  )
 					  )
 					{	
-						KPIValue kpiVal = new KPIValue((int)drKpiVal[colSolID],(int)drKpiVal[colCaseID],nodeID,(int)drKpiVal[colPeriodID], drKpiInfo[colReportTag].ToString(), (double)drKpiVal[colVal]);
+						KPIValue kpiVal = new KPIValue(solutionID,caseID,nodeID,periodID, drKpiInfo[colReportTag].ToString(), (double)drKpiVal[colVal]);
 						
 						kpiVal.RedLevel = (double)drKpiInfo[colRedLevel];
 						kpiVal.YellowLevel = (double)drKpiInfo[colYellowLevel];
@@ -372,8 +372,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource
 		/// </summary>
 		private string EncodeNumber(int number)
 		{			
-			string s = number.ToString().PadLeft(int.MaxValue.ToString().Length,'0');
-			return s;
+			return number.ToString().PadLeft(int.MaxValue.ToString().Length,'0');
 		}
 
 		//tag = KPI tag (e.g.Refinery Yield), or  Constant.UNKNOWN_VALUE (for Performance Data Sheet)
