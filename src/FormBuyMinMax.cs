@@ -192,33 +192,33 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 			if (MMView != null && MMView.Count > 0)
 			{
 				string streamID		= string.Empty;
-				string stepChoice	= string.Empty;
+				string lastResultChoice	= string.Empty;
 				string activity		= string.Empty;
 				string periodID		= string.Empty;
 				string oldPeriodID	= string.Empty;
 				string modelName	= string.Empty;
 				string oldModelName	= string.Empty;
 
-				int	stepColumnNum	= 0;
+				int	activityColumnNum	= 0;
 				int caseColumnNum	= 0;
 				int	minColumnNum	= 0;
 				int	maxColumnNum	= 0;
 				int	valueColumnNum	= 0;
 
-				int minChoice		= 0;
-				int maxChoice		= 0;
-				int	fixChoice		= 0;
-				int	emptyChoice		= 0;
-				double statsPercent	= 0;
+				int minCount		= 0;
+				int maxCount		= 0;
+				int	fixCount		= 0;
+				int	emptyCount		= 0;
+				double marginalSum	= 0;
 
 				int columnCount		= 0;
-				int solutionId		= 0;
-				bool groupBreakPoint = false;
+				int caseCount		= 0;
+				bool sameGroup = false;
 				foreach (DataRowView tmpSolnRowView in MMView)
 				{
 					if (streamID == tmpSolnRowView["StreamID"].ToString())
 					{
-						solutionId = MdiParent.Selected_Cases.Count;
+						caseCount = MdiParent.Selected_Cases.Count;
 					}
 					string marginalValue = tmpSolnRowView["MarginalValue"].ToString();
 					string activityValue = tmpSolnRowView["Activity"].ToString();
@@ -283,21 +283,21 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 					// In statistics mode a row merges into the previous item when stream, result
 					// and activity match, and also period and model where those columns exist.
 					// Only consecutive rows merge.
-					groupBreakPoint = (statsChoice)
+					sameGroup = (statsChoice)
 						&& streamID == tmpSolnRowView["StreamID"].ToString()
-						&& stepChoice == resultChoice
+						&& lastResultChoice == resultChoice
 						&& activity == activityValue;
 
 					if (needPeriodTag)
 					{
 						periodID = tmpSolnRowView["PeriodID"].ToString();
-						groupBreakPoint = groupBreakPoint && oldPeriodID == periodID;
+						sameGroup = sameGroup && oldPeriodID == periodID;
 					}
 
 					if(needModelName)
 					{
 						modelName = tmpSolnRowView["ModelName"].ToString();
-						groupBreakPoint = groupBreakPoint && oldModelName == modelName;
+						sameGroup = sameGroup && oldModelName == modelName;
 					}
 
 					// There is no White branch here; the next check sets White for zero rows.
@@ -308,53 +308,53 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 						clrKPI = System.Drawing.Color.White;
 					}
 
-					if (groupBreakPoint)
+					if (sameGroup)
 					{
 						// update percentages and average values
 						double value = double.Parse( marginalValue );
-						statsPercent += value;
-						double caseCounter = 0;
+						marginalSum += value;
+						double casePercent = 0;
 
-						emptyChoice++;
-						maxChoice++;
-						minChoice++;
-						fixChoice++;
+						emptyCount++;
+						maxCount++;
+						minCount++;
+						fixCount++;
 
 						// Only the counter for this group's result is used. Merging needs an equal
 						// result, so it counts the group's rows. Example: 3 MIN rows and 4
 						// selected cases give 300 / 4 = 75.00.
 						if(resultChoice == "MIN")
 						{
-							caseCounter = minChoice  * 100.0;
-							value = statsPercent / minChoice;
+							casePercent = minCount  * 100.0;
+							value = marginalSum / minCount;
 						}
 						else if(resultChoice == "MAX")
 						{
-							caseCounter = maxChoice  * 100.0;
-							value = statsPercent/maxChoice;
+							casePercent = maxCount  * 100.0;
+							value = marginalSum/maxCount;
 						}
 						else if(resultChoice == "FIX")
 						{
-							caseCounter = fixChoice  * 100.0;
-							value = statsPercent/fixChoice;
+							casePercent = fixCount  * 100.0;
+							value = marginalSum/fixCount;
 						}
 						else if(resultChoice == "")
 						{
-							caseCounter = emptyChoice  * 100.0;
-							value = statsPercent/emptyChoice;
+							casePercent = emptyCount  * 100.0;
+							value = marginalSum/emptyCount;
 						}
 
-						solutionId = MdiParent.Selected_Cases.Count;
+						caseCount = MdiParent.Selected_Cases.Count;
 						// Division is in double, so zero selected cases gives Infinity rather than
 						// an exception.
-						caseCounter = caseCounter/solutionId ;
+						casePercent = casePercent/caseCount ;
 
 						// update ListView
 						ListViewItem.ListViewSubItem subItem = lvwItem.SubItems[caseColumnNum];
-						subItem.Text = string.Format ("{0:n}", caseCounter );
+						subItem.Text = string.Format ("{0:n}", casePercent );
 
-						ListViewItem.ListViewSubItem subItem1 = lvwItem.SubItems[valueColumnNum];
-						subItem1.Text = string.Format ("{0:F4}", value );
+						ListViewItem.ListViewSubItem valueSubItem = lvwItem.SubItems[valueColumnNum];
+						valueSubItem.Text = string.Format ("{0:F4}", value );
 					}
 					else
 					{
@@ -415,11 +415,11 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 						// which columns are numeric.
 						caseColumnNum = columnCount++;
 
-						minChoice = (kpiLevel == KPILevel.Red)? 1:0;
-						maxChoice = (kpiLevel == KPILevel.Green)? 1:0;
-						fixChoice = (kpiLevel == KPILevel.Yellow)? 1:0;
-						emptyChoice = (kpiLevel == KPILevel.White)? 1:0;
-						statsPercent = double.Parse( marginalValue );
+						minCount = (kpiLevel == KPILevel.Red)? 1:0;
+						maxCount = (kpiLevel == KPILevel.Green)? 1:0;
+						fixCount = (kpiLevel == KPILevel.Yellow)? 1:0;
+						emptyCount = (kpiLevel == KPILevel.White)? 1:0;
+						marginalSum = double.Parse( marginalValue );
 						if (needPeriodTag)
 						{
 							lvwItem.SubItems.Add(tmpSolnRowView["PeriodID"].ToString());
@@ -434,12 +434,12 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 						// Fore and back colours are the same, so the result cell shows as a solid
 						// colour block.
 						lvwItem.SubItems.Add( resultChoice, clrKPI, clrKPI, lvwMM.Font);
-						stepChoice	= resultChoice;
+						lastResultChoice	= resultChoice;
 						columnCount++;
 
 						lvwItem.SubItems.Add(tmpSolnRowView["Activity"].ToString());
 						activity= activityValue;
-						stepColumnNum = columnCount++;
+						activityColumnNum = columnCount++;
 
 						lvwItem.SubItems.Add(tmpSolnRowView["MinValue"].ToString());
 						minColumnNum = columnCount++;
@@ -477,7 +477,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 					}
 					columnTypeArr[maxColumnNum] = typeof(double);
 					columnTypeArr[minColumnNum] = typeof(double);
-					columnTypeArr[stepColumnNum] = typeof(double);
+					columnTypeArr[activityColumnNum] = typeof(double);
 					columnTypeArr[valueColumnNum] = typeof(double);
 				}
 			}
@@ -511,11 +511,11 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 		{
 			// The header is printed first and the list goes into the bounds left below it.
 			Rectangle bounds = FormChild.PrintHeader(Name, e, this);
-			PrintPageEventArgs tmpe = new PrintPageEventArgs(
+			PrintPageEventArgs printPageArgs = new PrintPageEventArgs(
 				e.Graphics, bounds, e.PageBounds, e.PageSettings);
-			FlickerFreeListView.Print(sender, tmpe, lvwMM);
+			FlickerFreeListView.Print(sender, printPageArgs, lvwMM);
 			// Copied back so the print loop continues while the list still has rows.
-			e.HasMorePages = tmpe.HasMorePages;
+			e.HasMorePages = printPageArgs.HasMorePages;
 		}
 	}
 }

@@ -255,7 +255,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
             // This number is the number of cases selected.
             int caseCount = 0;
             // determines if we update the current item or create a subsequent item
-            bool update_item;
+            bool updateItem;
 
             // Merging only compares against the immediately previous added row, so rows that
             // belong together must be adjacent in the view's order.
@@ -301,17 +301,17 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 
                 // A row is folded into the previous item only in statistics mode, and only when
                 // tag, result, activity and, where shown, period and model all match.
-                update_item = statsOnly && (prevTag == rowView["Tag"].ToString() &&
+                updateItem = statsOnly && (prevTag == rowView["Tag"].ToString() &&
                     prevResult == result && prevActivity == activity);
                 if (this.needPeriodTag)
                 {
                     period = rowView["PeriodID"].ToString();
-                    update_item &= prevPeriod == period;
+                    updateItem &= prevPeriod == period;
                 }
                 if (this.needModelName)
                 {
                     modelName = rowView["ModelName"].ToString();
-                    update_item &= prevModel == modelName;
+                    updateItem &= prevModel == modelName;
                 }
 
                 // The ternary maps White to Green. The check below turns zero marginal value rows
@@ -336,7 +336,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
                 // create separate lines per each level. If in statistics mode, there will be a
                 // green, yellow and red level line for each MV line per case.
 
-                if (update_item)
+                if (updateItem)
                 {
                     // update the percent values
                     double dblActivity = Double.Parse(mv); // DV909

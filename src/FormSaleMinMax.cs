@@ -207,35 +207,35 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
                 {
                     // Values from the last row that started a list item. Later rows are compared
                     // with them to decide whether to merge.
-                    string streamID_val = string.Empty;
-                    string sale_val = string.Empty;
-                    string activity_val = string.Empty;
+                    string lastStreamID = string.Empty;
+                    string lastSaleType = string.Empty;
+                    string lastActivity = string.Empty;
                     string periodID = string.Empty;
-                    string periodID_val = string.Empty;
+                    string lastPeriodID = string.Empty;
                     string modelName = string.Empty;
-                    string modelName_val = string.Empty;
-                    string lpFileNameType = string.Empty;
+                    string lastModelName = string.Empty;
+                    string saleType = string.Empty;
                     // Counters and column positions for the item last started. They are used to
                     // update that item when rows merge and to type the sort columns.
-                    int j_act = 0;
-                    int ii_act = 0;
-                    int jj_act = 0;
-                    int jjj_act = 0;
-                    int i_sale = 0;
-                    int j_min = 0;
-                    int j_max = 0;
-                    int j_mar = 0;
-                    int f = 0;
-                    int isum = 0;
-                    double ssum = 0;
+                    int activityColumnNum = 0;
+                    int minCount = 0;
+                    int maxCount = 0;
+                    int fixCount = 0;
+                    int caseColumnNum = 0;
+                    int minColumnNum = 0;
+                    int maxColumnNum = 0;
+                    int marginalColumnNum = 0;
+                    int emptyCount = 0;
+                    int caseCount = 0;
+                    double marginalSum = 0;
                     int columnCount = 0;
                     bool caseWrap = false;
 
                     foreach (DataRowView drv in view)
                     {
-                        if (streamID_val == drv["StreamID"].ToString())
+                        if (lastStreamID == drv["StreamID"].ToString())
                         {
-                            isum = MdiParent.Selected_Cases.Count;
+                            caseCount = MdiParent.Selected_Cases.Count;
                         }
 
                         string marginalValue = drv["MarginalValue"].ToString();
@@ -263,7 +263,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
                                 result = KPILevel.Green;
                             }
                         }
-                        lpFileNameType = result == KPILevel.Yellow ? "FIX" :
+                        saleType = result == KPILevel.Yellow ? "FIX" :
                             result == KPILevel.Green ? "MAX" : "MIN";
 
                         // Also a text comparison: only the exact text "0" counts as a zero
@@ -276,26 +276,26 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
                                 continue;
                             }
                             result = KPILevel.White;
-                            lpFileNameType = "";
+                            saleType = "";
                         }
 
                         // A row merges only in the statistics display, and only when stream, sale
                         // type and activity text (plus period and model when shown) match the item
                         // last started. Rows to be merged must therefore be adjacent in the view.
                         caseWrap = statsView &&
-                            streamID_val == drv["StreamID"].ToString() &&
-                            sale_val == lpFileNameType &&
-                            activity_val == activity;
+                            lastStreamID == drv["StreamID"].ToString() &&
+                            lastSaleType == saleType &&
+                            lastActivity == activity;
 
                         if (this.needPeriodTag)
                         {
                             periodID = drv["PeriodID"].ToString();
-                            caseWrap = caseWrap && periodID_val == periodID;
+                            caseWrap = caseWrap && lastPeriodID == periodID;
                         }
                         if (this.needModelName)
                         {
                             modelName = drv["ModelName"].ToString();
-                            caseWrap = caseWrap && modelName_val == modelName;
+                            caseWrap = caseWrap && lastModelName == modelName;
                         }
 
                         // White falls through to green here and is replaced just below.
@@ -334,40 +334,40 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
                             // Parses the raw text in the current culture and throws if it is not a
                             // number.
                             double dValue = Double.Parse(marginalValue);
-                            ssum += dValue;
+                            marginalSum += dValue;
                             double newValue = 0.0;
-                            ii_act++;
-                            jj_act++;
-                            jjj_act++;
-                            f++;
-                            if (lpFileNameType == "MIN")
+                            minCount++;
+                            maxCount++;
+                            fixCount++;
+                            emptyCount++;
+                            if (saleType == "MIN")
                             {
-                                newValue = ii_act * 100.0;
-                                dValue = ssum / ii_act;
+                                newValue = minCount * 100.0;
+                                dValue = marginalSum / minCount;
                             }
-                            else if (lpFileNameType == "MAX")
+                            else if (saleType == "MAX")
                             {
-                                newValue = jj_act * 100.0;
-                                dValue = ssum / jj_act;
+                                newValue = maxCount * 100.0;
+                                dValue = marginalSum / maxCount;
                             }
-                            else if (lpFileNameType == "FIX")
+                            else if (saleType == "FIX")
                             {
-                                newValue = jjj_act * 100.0;
-                                dValue = ssum / jjj_act;
+                                newValue = fixCount * 100.0;
+                                dValue = marginalSum / fixCount;
                             }
-                            else if (lpFileNameType == "")
+                            else if (saleType == "")
                             {
-                                newValue = f * 100.0;
-                                dValue = ssum / f;
+                                newValue = emptyCount * 100.0;
+                                dValue = marginalSum / emptyCount;
                             }
-                            isum = MdiParent.Selected_Cases.Count;
-                            newValue /= isum;
+                            caseCount = MdiParent.Selected_Cases.Count;
+                            newValue /= caseCount;
                             // lvwItem and the recorded column positions still refer to the item
                             // started by an earlier row.
-                            ListViewItem.ListViewSubItem subItem = lvwItem.SubItems[i_sale];
+                            ListViewItem.ListViewSubItem subItem = lvwItem.SubItems[caseColumnNum];
                             subItem.Text = String.Format("{0:n}", newValue);
-                            ListViewItem.ListViewSubItem subItem2 = lvwItem.SubItems[j_mar];
-                            subItem2.Text = String.Format("{0:F4}", dValue);
+                            ListViewItem.ListViewSubItem marginalSubItem = lvwItem.SubItems[marginalColumnNum];
+                            marginalSubItem.Text = String.Format("{0:F4}", dValue);
                         }
                         else
                         {
@@ -392,7 +392,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
                                     lvwItem = lvwMM.Items.Add(drv["ModelName"].ToString());
                                     lvwItem.UseItemStyleForSubItems = false;
                                 }
-                                modelName_val = modelName;
+                                lastModelName = modelName;
                                 columnCount++;
                             }
                             if (this.needSolution)
@@ -428,44 +428,44 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
                                 lvwItem = lvwMM.Items.Add(caseID);
                                 lvwItem.UseItemStyleForSubItems = false;
                             }
-                            i_sale = columnCount++;
+                            caseColumnNum = columnCount++;
                             // The counter for this row's sale type starts at 1 for the row itself;
                             // the others start at 0.
-                            ii_act = result == KPILevel.Red ? 1 : 0;
-                            jj_act = result == KPILevel.Green ? 1 : 0;
-                            jjj_act = result == KPILevel.Yellow ? 1 : 0;
-                            f = result == KPILevel.White ? 1 : 0;
-                            ssum = Double.Parse(marginalValue);
+                            minCount = result == KPILevel.Red ? 1 : 0;
+                            maxCount = result == KPILevel.Green ? 1 : 0;
+                            fixCount = result == KPILevel.Yellow ? 1 : 0;
+                            emptyCount = result == KPILevel.White ? 1 : 0;
+                            marginalSum = Double.Parse(marginalValue);
                             if (this.needPeriodTag)
                             {
                                 lvwItem.SubItems.Add(drv["PeriodID"].ToString());
                                 columnCount++;
                                 // periodID is read only when periods are shown, which is also when
                                 // it was set for this row.
-                                periodID_val = periodID;
+                                lastPeriodID = periodID;
                             }
                             lvwItem.SubItems.Add(drv["Tag"].ToString());
-                            streamID_val = drv["StreamID"].ToString();
+                            lastStreamID = drv["StreamID"].ToString();
                             columnCount++;
                             // Fore and back colour are equal, so the type cell appears as a solid
                             // block of the row colour.
-                            lvwItem.SubItems.Add(lpFileNameType, rowColor, rowColor, lvwMM.Font);
-                            sale_val = lpFileNameType;
+                            lvwItem.SubItems.Add(saleType, rowColor, rowColor, lvwMM.Font);
+                            lastSaleType = saleType;
                             columnCount++;
-                            // The cell shows four decimals, but activity_val keeps the raw text
+                            // The cell shows four decimals, but lastActivity keeps the raw text
                             // that later rows are compared against.
-                            string dd = string.Format("{0:F4}", Double.Parse(drv["Activity"].ToString()));
-                            lvwItem.SubItems.Add(dd);
-                            activity_val = activity;
-                            j_act = columnCount++;
-                            dd = string.Format("{0:F4}", Double.Parse(drv["MinValue"].ToString()));
-                            lvwItem.SubItems.Add(dd);
-                            j_min = columnCount++;
+                            string formattedValue = string.Format("{0:F4}", Double.Parse(drv["Activity"].ToString()));
+                            lvwItem.SubItems.Add(formattedValue);
+                            lastActivity = activity;
+                            activityColumnNum = columnCount++;
+                            formattedValue = string.Format("{0:F4}", Double.Parse(drv["MinValue"].ToString()));
+                            lvwItem.SubItems.Add(formattedValue);
+                            minColumnNum = columnCount++;
                             lvwItem.SubItems.Add(drv["MaxValue"].ToString());
-                            j_max = columnCount++;
+                            maxColumnNum = columnCount++;
                             marginalValue = string.Format("{0:F4}", Double.Parse(marginalValue));
                             lvwItem.SubItems.Add(marginalValue);
-                            j_mar = columnCount++;
+                            marginalColumnNum = columnCount++;
                             lvwItem.SubItems.Add(drv["Description"].ToString());
                             columnCount++;
                         }
@@ -485,17 +485,17 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
                         // display sorts as double.
                         if (statsView)
                         {
-                            columnTypeArr[i_sale] = typeof(double);
+                            columnTypeArr[caseColumnNum] = typeof(double);
                         }
                         else
                         {
-                            columnTypeArr[i_sale] = typeof(int);
+                            columnTypeArr[caseColumnNum] = typeof(int);
                         }
 
-                        columnTypeArr[j_min] = typeof(double);
-                        columnTypeArr[j_max] = typeof(double);
-                        columnTypeArr[j_act] = typeof(double);
-                        columnTypeArr[j_mar] = typeof(double);
+                        columnTypeArr[minColumnNum] = typeof(double);
+                        columnTypeArr[maxColumnNum] = typeof(double);
+                        columnTypeArr[activityColumnNum] = typeof(double);
+                        columnTypeArr[marginalColumnNum] = typeof(double);
                     }
                 }
 
