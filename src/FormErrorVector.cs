@@ -416,10 +416,10 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 
 		private void button1_Click(object sender, System.EventArgs e)
 		{
-			double djFiter;
+			double djFilter;
 			try
 			{
-				 djFiter = Convert.ToDouble(textBox1.Text);
+				 djFilter = Convert.ToDouble(textBox1.Text);
 			}
 			catch (Exception ex)
 			{
@@ -430,13 +430,13 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 			// Zero is accepted and negatives are rejected, leaving the stored setting unchanged.
 			// Because the test uses the absolute value, zero makes every LL or UL row with a
 			// nonzero marginal value Red.
-			if (djFiter < 0)
+			if (djFilter < 0)
 			{
 				MessageBox.Show(Resources.PleaseEnterNonnegativeNumber); //"Please enter non-negative number");
 				return;
 			}
 
-			MdiParent.PimsDoctorSettings.DjFilter = djFiter;
+			MdiParent.PimsDoctorSettings.DjFilter = djFilter;
 			PopulateListView();
 			button1.Enabled = false;
 		}

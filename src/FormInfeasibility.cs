@@ -27,10 +27,10 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
     public FormInfeasibility(bool bFirstPass)
     {
       InitializeComponent();
-      ControlBorder dg;
-      dg = new ControlBorder(lvwInfeas, 1);
-      panel1.Controls.Add(dg);  
-      dg.Dock = DockStyle.Fill;
+      ControlBorder controlBorder;
+      controlBorder = new ControlBorder(lvwInfeas, 1);
+      panel1.Controls.Add(controlBorder);  
+      controlBorder.Dock = DockStyle.Fill;
 
       this.bFirstPass = bFirstPass;
       return;
@@ -183,7 +183,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
       Hashtable selectedNodes;
       Hashtable selectedPeriods;
       Hashtable selectedCases;
-      string report_id;
+      string kpiTag;
 
       // The shared cache is reloaded only when its loaded data is no longer valid.
       if (!(MdiParent.KpiCache.IsLoadDataValid))
@@ -195,12 +195,12 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
         MdiParent.KpiCache.LoadData(solutions, selectedNodes, selectedPeriods, selectedCases);
       }
       // FPI selects first-pass results, OPI later-pass results.
-      report_id = "FPI";
+      kpiTag = "FPI";
       if (bFirstPass == false)
       {
-        report_id = "OPI";
+        kpiTag = "OPI";
       }
-      MdiParent.KpiCache.GetKpiValues(report_id, out kpiValues, out reportOrders);
+      MdiParent.KpiCache.GetKpiValues(kpiTag, out kpiValues, out reportOrders);
     }
         
     void PopulateListView()
@@ -227,7 +227,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
       // Both lists are copied into arrays sized from kpiValues, so reportOrders must hold the same
       // number of entries.
       Array.Sort(reportOrderArr, kpiValueArr);
-      ColumnHeader t;
+      ColumnHeader columnHeader;
 
       lvwInfeas.BeginUpdate();
       lvwInfeas.Items.Clear();
@@ -236,32 +236,32 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
       lvwInfeas.Sorting = SortOrder.None;
 
       // Add ColumnHeaders:
-      t = new System.Windows.Forms.ColumnHeader();
-      t.Text = Resources.SolutionDateTime;
-      t.TextAlign = HorizontalAlignment.Right;
-      lvwInfeas.Columns.Add(t);
+      columnHeader = new System.Windows.Forms.ColumnHeader();
+      columnHeader.Text = Resources.SolutionDateTime;
+      columnHeader.TextAlign = HorizontalAlignment.Right;
+      lvwInfeas.Columns.Add(columnHeader);
       if (this.needModelName)
       {
-        t = new System.Windows.Forms.ColumnHeader();
-        t.Text = Resources.Model;
-        t.TextAlign = HorizontalAlignment.Left;
-        lvwInfeas.Columns.Add(t);
+        columnHeader = new System.Windows.Forms.ColumnHeader();
+        columnHeader.Text = Resources.Model;
+        columnHeader.TextAlign = HorizontalAlignment.Left;
+        lvwInfeas.Columns.Add(columnHeader);
       }
-      t = new System.Windows.Forms.ColumnHeader();
-      t.Text = Resources.CaseID;
-      t.TextAlign = HorizontalAlignment.Right;
-      lvwInfeas.Columns.Add(t);
+      columnHeader = new System.Windows.Forms.ColumnHeader();
+      columnHeader.Text = Resources.CaseID;
+      columnHeader.TextAlign = HorizontalAlignment.Right;
+      lvwInfeas.Columns.Add(columnHeader);
       if (this.needPeriodTag)
       {
-        t = new System.Windows.Forms.ColumnHeader();
-        t.Text = Resources.Period;
-        t.TextAlign = HorizontalAlignment.Left;
-        lvwInfeas.Columns.Add(t);
+        columnHeader = new System.Windows.Forms.ColumnHeader();
+        columnHeader.Text = Resources.Period;
+        columnHeader.TextAlign = HorizontalAlignment.Left;
+        lvwInfeas.Columns.Add(columnHeader);
       }
-      t = new System.Windows.Forms.ColumnHeader();
-      t.Text = Resources.Result;
-      t.TextAlign = HorizontalAlignment.Center;
-      lvwInfeas.Columns.Add(t);
+      columnHeader = new System.Windows.Forms.ColumnHeader();
+      columnHeader.Text = Resources.Result;
+      columnHeader.TextAlign = HorizontalAlignment.Center;
+      lvwInfeas.Columns.Add(columnHeader);
 
       // One type per column, in the same order as the headers and subitems, for the comparer used
       // on column click.

@@ -179,7 +179,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 			double triggerValue = 0;
 			KPILevel mostSevereLevel;
 			string condition;
-			string Trigger;
+			string triggerText;
 			Color color = Color.Green;
 			needModelName = Global.IsMultiPlantModel(this.MdiParent.ModelType);
 			needPeriodTag = Global.IsMultiPeriodModel(this.MdiParent.ModelType);
@@ -320,11 +320,11 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 				}
 				if (mostSevereLevel != KPILevel.Green)
 				{
-					Trigger = triggerValue.ToString();
+					triggerText = triggerValue.ToString();
 				}
 				else
 				{
-					Trigger = "";
+					triggerText = "";
 				}
 
 				color = Color.Green;
@@ -370,7 +370,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 					columnTypeArr[index++] = typeof(double);
 					kpi.SubItems.Add(condition);
 					columnTypeArr[index++] = typeof(string);
-					kpi.SubItems.Add(Trigger);
+					kpi.SubItems.Add(triggerText);
 					// Typed as double for sorting although Green rows hold an empty string here.
 					columnTypeArr[index++] = typeof(double);
 				}

@@ -1334,8 +1334,8 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
                 {
                     // A read failure is reported with a hint that the model matrix must have been
                     // solved. The method returns false and does not rethrow.
-                    string error_string = Properties.Resources.FailedToReadDatabase + ": " + e.Message + "\n" + Properties.Resources.PleaseVerifyThatModelMatrixWasSolved;
-                    MessageBox.Show(error_string);
+                    string errorMessage = Properties.Resources.FailedToReadDatabase + ": " + e.Message + "\n" + Properties.Resources.PleaseVerifyThatModelMatrixWasSolved;
+                    MessageBox.Show(errorMessage);
                     error = true;
                 }
                 finally
@@ -1941,7 +1941,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
             resources.ApplyResources(this.cboxShowStatistics, "cboxShowStatistics");
             this.cboxShowStatistics.Name = "cboxShowStatistics";
             this.cboxShowStatistics.UseVisualStyleBackColor = true;
-            this.cboxShowStatistics.CheckedChanged += new System.EventHandler(this.cboxStaticstic_CheckChanged);
+            this.cboxShowStatistics.CheckedChanged += new System.EventHandler(this.cboxShowStatistics_CheckedChanged);
             // 
             // lblCase
             // 
@@ -2976,7 +2976,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
             tvwDiagnostic_AfterSelect(this, arg);
         }
 
-        private void cboxStaticstic_CheckChanged(object sender, EventArgs e)
+        private void cboxShowStatistics_CheckedChanged(object sender, EventArgs e)
         {
             DisplayType = (cboxShowStatistics.Checked) ? KPIDisplayType.Statistics : KPIDisplayType.KpiData;
             btnApply.Enabled = true;

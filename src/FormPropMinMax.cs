@@ -325,15 +325,15 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
         {
             // The header is drawn first, and the rectangle it returns becomes the margin bounds,
             // so the list prints below it.
-            Rectangle r1 = PrintHeader(this.Text, e, this);
+            Rectangle rcBounds = PrintHeader(this.Text, e, this);
 
-            PrintPageEventArgs e1 = new PrintPageEventArgs(e.Graphics,
-                r1, e.PageBounds, e.PageSettings);
+            PrintPageEventArgs printPageArgs = new PrintPageEventArgs(e.Graphics,
+                rcBounds, e.PageBounds, e.PageSettings);
 
-            FlickerFreeListView.Print(sender, e1, lvwPropMM);
+            FlickerFreeListView.Print(sender, printPageArgs, lvwPropMM);
             // Passes the list's page state back so the print document asks for another page while
             // rows remain.
-            e.HasMorePages = e1.HasMorePages;
+            e.HasMorePages = printPageArgs.HasMorePages;
         }
     }
 }

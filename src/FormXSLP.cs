@@ -211,13 +211,13 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 		{
 			// The list prints below the header rectangle, and HasMorePages is passed back so
 			// printing continues on further pages.
-			Rectangle r1 = PrintHeader(this.Text, e, this);
+			Rectangle rcBounds = PrintHeader(this.Text, e, this);
 
-			PrintPageEventArgs e1 = new PrintPageEventArgs(e.Graphics,
-				r1, e.PageBounds, e.PageSettings);
+			PrintPageEventArgs printPageArgs = new PrintPageEventArgs(e.Graphics,
+				rcBounds, e.PageBounds, e.PageSettings);
 
-			FlickerFreeListView.Print(sender, e1, lvwXSLP);
-			e.HasMorePages = e1.HasMorePages;
+			FlickerFreeListView.Print(sender, printPageArgs, lvwXSLP);
+			e.HasMorePages = printPageArgs.HasMorePages;
 		}
 
         private void FormXSLP_Load(object sender, System.EventArgs e)

@@ -52,8 +52,8 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 
 			if (this.mForm.InvokeRequired)
 			{
-				DefaultDelegate fin_delegate = new DefaultDelegate(this.mForm.Dispose);
-				this.mForm.BeginInvoke(fin_delegate);
+				DefaultDelegate disposeDelegate = new DefaultDelegate(this.mForm.Dispose);
+				this.mForm.BeginInvoke(disposeDelegate);
 				return;
 			}
 
