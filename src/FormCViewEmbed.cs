@@ -20,7 +20,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
         [System.Runtime.InteropServices.DllImport("user32.dll", EntryPoint="SetParent")]
         protected static extern int SetParent(IntPtr hWndChild, IntPtr hWndNewParent);
         [System.Runtime.InteropServices.DllImport("user32.dll", EntryPoint="SetWindowPos")]
-        protected static extern int SetWindowPos(IntPtr hWnd, IntPtr hWndInserAfter, int x, int y, int cx, int cy, uint uFlags);
+        protected static extern int SetWindowPos(IntPtr hWnd, IntPtr hWndInsertAfter, int x, int y, int cx, int cy, uint uFlags);
         [System.Runtime.InteropServices.DllImport("user32.dll", EntryPoint="GetWindowRect")]
         protected static extern int GetWindowRect(IntPtr hwnd, ref RECT rc);
         [System.Runtime.InteropServices.DllImport("user32.dll", EntryPoint="GetParent")]

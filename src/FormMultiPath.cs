@@ -135,11 +135,11 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor {
 				// null.
 				if(!this.MdiParent.WarnLogScanner.IsLoadDataValid) {
 					// Not being controlled
-					Hashtable slate = this.MdiParent.Selected_Nodes;
+					Hashtable htNodes = this.MdiParent.Selected_Nodes;
 					Hashtable htPeriods = this.MdiParent.Selected_Periods;
 					Hashtable htCases = this.MdiParent.Selected_Cases;
 
-					this.MdiParent.WarnLogScanner.LoadData(null, slate,
+					this.MdiParent.WarnLogScanner.LoadData(null, htNodes,
 						htPeriods, htCases);
 				}
 			} catch(Exception e) {

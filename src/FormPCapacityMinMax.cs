@@ -252,18 +252,18 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor {
 					}
 
 					marginalValue = drv["MarginalValue"].ToString();
-					string request = drv["Activity"].ToString();
+					string activity = drv["Activity"].ToString();
 					string minLimit = drv["MinValue"].ToString();
 					string maxLimit = drv["MaxValue"].ToString();
 
 					// Limits are compared as text. Equal to min only gives Red/MIN, to max only
 					// Green/MAX, to both Yellow/FIX; a value equal to neither stays Yellow/FIX.
 					level = KPILevel.Yellow;
-					if(request == minLimit) {
+					if(activity == minLimit) {
 						level = KPILevel.Red;
 					}
 
-					if(request == maxLimit) {
+					if(activity == maxLimit) {
 						level = (level == KPILevel.Red) ? KPILevel.Yellow : KPILevel.Green;
 					}
 
@@ -310,7 +310,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor {
 					// A continuation needs statistics mode and must directly follow a listed row
 					// with the same tag, result and activity.
 					doStatsLine = (bStatistics && prevTag == drv["Tag"].ToString() && 
-						prevResult == result && prevActivity == request);
+						prevResult == result && prevActivity == activity);
 
 					if(needPeriodTag) {
 						periodID = drv["PeriodID"].ToString();
@@ -461,7 +461,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor {
 
 						// Activity: 
 						lvi.SubItems.Add(drv["Activity"].ToString());
-						prevActivity = request;
+						prevActivity = activity;
 						actLimitPos = itemIndex;
 						itemIndex = itemIndex + 1;
 
