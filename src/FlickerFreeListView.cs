@@ -507,11 +507,11 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 
 		    for(int i = 0; i < this.Columns.Count; i++)
 		    {
-			    Win32.ITEM_HD hditem = new Win32.ITEM_HD();
+			    Win32.HDITEM hditem = new Win32.HDITEM();
 			    // Under version 6 only the format is fetched and set. Without it, the image index
 			    // is handled too, because the arrow is an image-list entry.
-			    hditem.hdi_mask = (int)Win32.HEADER_ITEM.HI_FORMAT 	// The fmt member is valid
-				    | (isComctrlV6 ? 0 : (int)Win32.HEADER_ITEM.HI_IMAGE); // The iImage member is valid
+			    hditem.mask = (int)Win32.HEADER_ITEM.HDI_FORMAT 	// The fmt member is valid
+				    | (isComctrlV6 ? 0 : (int)Win32.HEADER_ITEM.HDI_IMAGE); // The iImage member is valid
 
 			    Win32.SendMessage(hHeader, (int)Win32.HM.HDM_GETITEM, i, ref hditem);
 
@@ -521,43 +521,43 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 				    if(isComctrlV6)
 				    {
 					    // Vista + Win2008+ : Supports arrows on the right - XP/2003 not
-					    hditem.hdi_fmt &= ~ ((int)Win32.HEADER_FORMAT.HF_SORTDOWN
-						    | (int)Win32.HEADER_FORMAT.HF_SORTUP);
+					    hditem.fmt &= ~ ((int)Win32.HEADER_FORMAT.HDF_SORTDOWN
+						    | (int)Win32.HEADER_FORMAT.HDF_SORTUP);
 
-					    hditem.hdi_fmt |= (sortDescending
-						    ? (int)Win32.HEADER_FORMAT.HF_SORTDOWN
-						    : (int)Win32.HEADER_FORMAT.HF_SORTUP);
+					    hditem.fmt |= (sortDescending
+						    ? (int)Win32.HEADER_FORMAT.HDF_SORTDOWN
+						    : (int)Win32.HEADER_FORMAT.HDF_SORTUP);
 				    }
 				    else
 				    {
-					    if(hditem.hdi_hbm != IntPtr.Zero)
+					    if(hditem.hbm != IntPtr.Zero)
 					    {
-						    Win32.DeleteObject(hditem.hdi_hbm);
+						    Win32.DeleteObject(hditem.hbm);
 					    }
-					    hditem.hdi_fmt |= (int)Win32.HEADER_FORMAT.HF_IMAGE
-						    | (int)Win32.HEADER_FORMAT.HF_BITMAP_ON_RIGHT;
+					    hditem.fmt |= (int)Win32.HEADER_FORMAT.HDF_IMAGE
+						    | (int)Win32.HEADER_FORMAT.HDF_BITMAP_ON_RIGHT;
 					    // Image index 0 is the up arrow and 1 is the down arrow, matching the key
 					    // names set in InitializeComponent.
-					    hditem.hdi_iImage = (sortDescending ? 1 : 0);
+					    hditem.iImage = (sortDescending ? 1 : 0);
 				    }
 			    }
 			    else if(isComctrlV6)
 			    {
-				    hditem.hdi_fmt &= ~ ((int)Win32.HEADER_FORMAT.HF_SORTDOWN
-					    | (int)Win32.HEADER_FORMAT.HF_SORTUP);
+				    hditem.fmt &= ~ ((int)Win32.HEADER_FORMAT.HDF_SORTDOWN
+					    | (int)Win32.HEADER_FORMAT.HDF_SORTUP);
 			    }
 			    else
 			    {
-				    if(hditem.hdi_hbm != IntPtr.Zero)
+				    if(hditem.hbm != IntPtr.Zero)
 				    {
-					    Win32.DeleteObject(hditem.hdi_hbm);
+					    Win32.DeleteObject(hditem.hbm);
 				    }
 
 				    // HDI_IMAGE is removed from the mask so that HDM_SETITEM leaves the image
 				    // index of non-sorted columns untouched while their image flags are cleared.
-				    hditem.hdi_mask &= ~((int)Win32.HEADER_ITEM.HI_IMAGE);
-				    hditem.hdi_fmt &= ~((int)Win32.HEADER_FORMAT.HF_IMAGE
-					    | (int)Win32.HEADER_FORMAT.HF_BITMAP_ON_RIGHT);
+				    hditem.mask &= ~((int)Win32.HEADER_ITEM.HDI_IMAGE);
+				    hditem.fmt &= ~((int)Win32.HEADER_FORMAT.HDF_IMAGE
+					    | (int)Win32.HEADER_FORMAT.HDF_BITMAP_ON_RIGHT);
 			    }
 
 			    Win32.SendMessage(hHeader, (int)Win32.HM.HDM_SETITEM, i, ref hditem);

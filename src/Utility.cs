@@ -148,8 +148,8 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 		IntPtr hBitmap=IntPtr.Zero;
 		IntPtr hOldBitmap=IntPtr.Zero;
 		int width, height;
-		Win32.BLOCK rect;
-		Win32.MAINPAINT paintStruct;
+		Win32.RECT rect;
+		Win32.PAINTSTRUCT paintStruct;
 
 		//Public construct
 		public DoubleBuffer(Control control, WinProcCallback proc, int bkColor)
@@ -175,8 +175,8 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 
 		public void PaintControl()
 		{
-			paintStruct = new Win32.MAINPAINT();
-			rect=new Win32.BLOCK();
+			paintStruct = new Win32.PAINTSTRUCT();
+			rect=new Win32.RECT();
 
 			//Start the drawing
 			IntPtr hScreenDC;
@@ -192,8 +192,8 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 			{
 				hScreenDC=Win32.BeginPaint(handle, ref paintStruct);
 				Win32.GetWindowRect(handle, ref rect);
-				width=rect._right-rect._left;
-				height=rect._bottom-rect._top;
+				width=rect.right-rect.left;
+				height=rect.bottom-rect.top;
 			}
 			else
 			{
@@ -203,10 +203,10 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 			//Create bitmap object in memory buffer
 			IntPtr hDrawingDC=Win32.CreateCompatibleDC(hScreenDC);				
 
-			rect._left=0;
-			rect._top=0;
-			rect._right=width;
-			rect._bottom=height;
+			rect.left=0;
+			rect.top=0;
+			rect.right=width;
+			rect.bottom=height;
 
 			// A new bitmap is created and freed on every paint, so no GDI bitmap stays alive
 			// between paints.
@@ -259,11 +259,11 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 		/// Returns the update rectangle from the most recent paint; before any paint it is all
 		/// zeros.
 		/// </summary>
-		public Win32.BLOCK PaintRect
+		public Win32.RECT PaintRect
 		{
 			get
 			{
-				return paintStruct.mp_rcPaint;
+				return paintStruct.rcPaint;
 			}
 		}		
 		

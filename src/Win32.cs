@@ -11,33 +11,33 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 		/// <summary>
 		/// Field order matches the native rectangle layout: left, top, right, bottom.
 		/// </summary>
-		public struct BLOCK
+		public struct RECT
 		{
-			public int _left;
-			public int _top;
-			public int _right;
-			public int _bottom;
+			public int left;
+			public int top;
+			public int right;
+			public int bottom;
 		}
 
 		/// <summary>
 		/// Laid out to match the native paint structure, with trailing reserved bytes as eight
 		/// ints; passed by ref to BeginPaint and EndPaint.
 		/// </summary>
-		public struct MAINPAINT
+		public struct PAINTSTRUCT
 		{
-			public IntPtr mp_hdc;
-			public int mp_fErase;
-			public BLOCK mp_rcPaint;
-			public int mp_fRestore;
-			public int mp_fIncUpdate;
-			public int _r1;
-			public int _r2;
-			public int _r3;
-			public int _r4;
-			public int _r5;
-			public int _r6;
-			public int _r7;
-			public int _r8;
+			public IntPtr hdc;
+			public int fErase;
+			public RECT rcPaint;
+			public int fRestore;
+			public int fIncUpdate;
+			public int reserved1;
+			public int reserved2;
+			public int reserved3;
+			public int reserved4;
+			public int reserved5;
+			public int reserved6;
+			public int reserved7;
+			public int reserved8;
 		}
 
 		/// <summary>
@@ -46,18 +46,18 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 		/// </summary>
 		public enum HEADER_FORMAT
 		{
-			HF_LEFT = 0,
-			HF_RIGHT = 1,
-			HF_CENTER = 2,
-			HF_JUSTIFYMASK = 3,
-			HF_RTLREADING = 4,
-			HF_OWNERDRAW = 32768,
-			HF_STRING = 16384,
-			HF_BITMAP = 8192,
-			HF_BITMAP_ON_RIGHT = 4096,
-			HF_IMAGE = 2048,
-			HF_SORTDOWN = 512,
-			HF_SORTUP = 1024
+			HDF_LEFT = 0,
+			HDF_RIGHT = 1,
+			HDF_CENTER = 2,
+			HDF_JUSTIFYMASK = 3,
+			HDF_RTLREADING = 4,
+			HDF_OWNERDRAW = 32768,
+			HDF_STRING = 16384,
+			HDF_BITMAP = 8192,
+			HDF_BITMAP_ON_RIGHT = 4096,
+			HDF_IMAGE = 2048,
+			HDF_SORTDOWN = 512,
+			HDF_SORTUP = 1024
 		}
 
 		public enum TernaryRasterOperations
@@ -102,16 +102,16 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 
 		public enum HEADER_ITEM
 		{
-			HI_WIDTH = 0x0001,
-			HI_HEIGHT = HI_WIDTH,
-			HI_TEXT = 0x0002,
-			HI_FORMAT = 0x0004,
-			HI_LPARAM = 0x0008,
-			HI_BITMAP = 0x0010,
-			HI_IMAGE = 0x0020,
-			HI_DI_SETITEM = 0x0040,
-			HI_ORDER = 0x0080,
-			HI_FILTER = 0x0100
+			HDI_WIDTH = 0x0001,
+			HDI_HEIGHT = HDI_WIDTH,
+			HDI_TEXT = 0x0002,
+			HDI_FORMAT = 0x0004,
+			HDI_LPARAM = 0x0008,
+			HDI_BITMAP = 0x0010,
+			HDI_IMAGE = 0x0020,
+			HDI_DI_SETITEM = 0x0040,
+			HDI_ORDER = 0x0080,
+			HDI_FILTER = 0x0100
 		}
 
 
@@ -120,23 +120,23 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 		/// string type for header item messages.
 		/// </summary>
 		[StructLayout(LayoutKind.Sequential, CharSet=CharSet.Auto)]
-		public struct ITEM_HD 
+		public struct HDITEM 
 		{
-			public int hdi_mask;
-			public int hdi_cxy;
-			public string hdi_pszText;   
-			public IntPtr hdi_hbm;
-			public int hdi_cchTextMax;
-			public int hdi_fmt;
-			public IntPtr hdi_lParam;
-			public int hdi_iImage;
-			public int hdi_iOrder;
+			public int mask;
+			public int cxy;
+			public string pszText;   
+			public IntPtr hbm;
+			public int cchTextMax;
+			public int fmt;
+			public IntPtr lParam;
+			public int iImage;
+			public int iOrder;
 			/// <summary>
 			/// The type and filter fields come last, so header messages must send the whole struct
 			/// with its current size.
 			/// </summary>
-			public uint hdi_type;
-			public IntPtr hdi_pvFilter;
+			public uint type;
+			public IntPtr pvFilter;
 		}   
 
 		[StructLayout(LayoutKind.Sequential, CharSet=CharSet.Auto)]
@@ -170,7 +170,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 			IntPtr hWindow,    // handle of the destination window        
 			Int32 message,        // message to send        
 			int wParameter,    // additional message info 1        
-			ref ITEM_HD hdItem        // additional message info 2
+			ref HDITEM hdItem        // additional message info 2
 			);
 
 		[DllImport("Gdi32.dll", CharSet=CharSet.Auto)]
@@ -180,15 +180,15 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 
 		[DllImport("User32.dll", CharSet=CharSet.Auto)]
 		public static extern IntPtr BeginPaint(
-			IntPtr hWindow, ref MAINPAINT str);
+			IntPtr hWindow, ref PAINTSTRUCT str);
 
 		[DllImport("User32.dll", CharSet=CharSet.Auto)]
 		public static extern bool EndPaint(
-			IntPtr hWindow, ref MAINPAINT str);
+			IntPtr hWindow, ref PAINTSTRUCT str);
 
 		[DllImport("User32.dll", SetLastError=true, CharSet=CharSet.Auto)]
 		public static extern bool GetWindowRect(
-			IntPtr h, ref BLOCK rect);
+			IntPtr h, ref RECT rect);
  
 		[DllImport("gdi32.dll",SetLastError=true, ExactSpelling=true)]
 		public static extern int DeleteDC(IntPtr hdc);
@@ -222,7 +222,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 		[DllImport("user32.dll",SetLastError=true, ExactSpelling=true)]
 		public static extern int FillRect(
 			IntPtr hDC, 
-			ref BLOCK lprc,
+			ref RECT lprc,
 			IntPtr brush);
 
 		[DllImport("gdi32.dll",SetLastError=true, ExactSpelling=true)]
