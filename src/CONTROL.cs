@@ -25,7 +25,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 		public const	string	ERROR_VECTOR_AT_BOUND			= "Error vectors at bound";
 		public const	string	MULTIPATH_DETECTION			  = "Multipath detection";
 		public const	string	SOLUTION_STATUS					= "Solution status";
-		public const	string	ACTIVE_PENALTIY					= "Active penalties";
+		public const	string	ACTIVE_PENALTY					= "Active penalties";
 		public const	string	STREAM_OUT_OF_BALANCE			= "Streams out of balance";
 		public const	string	UTILITY_OUT_OF_BALANCE			= "Utilities out of balance";
 		public const	string	FIRST_PASS_INFEASIBILITY		= "First pass infeasibilities";
@@ -49,7 +49,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 		public static string	ERROR_VECTOR_AT_BOUND_TEXT		= global::PimsDoctor.Properties.Resources.ErrorVectorsAtBound;
 		public static string	MULTIPATH_DETECTION_TEXT	  = global::PimsDoctor.Properties.Resources.MultipathDetection;
 		public static string	SOLUTION_STATUS_TEXT			= global::PimsDoctor.Properties.Resources.SolutionStatus;
-		public static string	ACTIVE_PENALTIY_TEXT			= global::PimsDoctor.Properties.Resources.ActivePenalties;
+		public static string	ACTIVE_PENALTY_TEXT			= global::PimsDoctor.Properties.Resources.ActivePenalties;
 		public static string	STREAM_OUT_OF_BALANCE_TEXT		= global::PimsDoctor.Properties.Resources.StreamsOutOfBalance;
 		public static string	UTILITY_OUT_OF_BALANCE_TEXT		= global::PimsDoctor.Properties.Resources.UtilitiesOutOfBalance;
 		public static string	FIRST_PASS_INFEASIBILITY_TEXT	= global::PimsDoctor.Properties.Resources.FirstPassInfeasibilities;
@@ -68,14 +68,14 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 		/// </summary>
 		public static bool IsMultiPeriodModel(NodeType modelType)
 		{
-				return (((int)modelType & 3) >> 1) != 0;
+				return (((int)modelType & (int)NodeType.MultiPeriodModel) >> 1) != 0;
 		}
 
 		public static bool IsMultiPlantModel(NodeType modelType)
 		{
-				// Mask 5 keeps bits 0 and 2, then the shift drops bit 0, leaving bit 2 at position
-				// 1: a value of 4 gives 4 >> 1 = 2, so true.
-				return (((int)modelType & 5) >> 1) != 0;
+				// The MultiPlantModel mask (5) keeps bits 0 and 2, then the shift drops bit 0,
+				// leaving bit 2 at position 1: a value of 4 gives 4 >> 1 = 2, so true.
+				return (((int)modelType & (int)NodeType.MultiPlantModel) >> 1) != 0;
 		}
 
 		public static bool IsModel(NodeType modelType)
@@ -95,7 +95,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 				case Constant.KPI_STATUS:
 					return TreeViewNode.SOLUTION_STATUS_TEXT;
 				case Constant.KPI_PENALTIES:
-					return TreeViewNode.ACTIVE_PENALTIY_TEXT;
+					return TreeViewNode.ACTIVE_PENALTY_TEXT;
 				case Constant.KPI_SOB:
 					return TreeViewNode.STREAM_OUT_OF_BALANCE_TEXT;
 				case Constant.KPI_UOB:

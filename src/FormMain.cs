@@ -1123,7 +1123,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
             SetupTreeNode("Error vectors at bound", TreeViewNode.ERROR_VECTOR_AT_BOUND_TEXT);
             SetupTreeNode("Multipath detection", TreeViewNode.MULTIPATH_DETECTION_TEXT);
             SetupTreeNode("Solution status", TreeViewNode.SOLUTION_STATUS_TEXT);
-            SetupTreeNode("Active penalties", TreeViewNode.ACTIVE_PENALTIY_TEXT);
+            SetupTreeNode("Active penalties", TreeViewNode.ACTIVE_PENALTY_TEXT);
             SetupTreeNode("Streams out of balance", TreeViewNode.STREAM_OUT_OF_BALANCE_TEXT);
             SetupTreeNode("Utilities out of balance", TreeViewNode.UTILITY_OUT_OF_BALANCE_TEXT);
             SetupTreeNode("First pass infeasibilities", TreeViewNode.FIRST_PASS_INFEASIBILITY_TEXT);
@@ -2188,7 +2188,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
                     {
                         childForm = new FormKpiLegacy();
                     }
-                    else if (e.Node.Text.Equals(TreeViewNode.ACTIVE_PENALTIY_TEXT))
+                    else if (e.Node.Text.Equals(TreeViewNode.ACTIVE_PENALTY_TEXT))
                     {
                         childForm = new FormKpiLegacy();
                     }

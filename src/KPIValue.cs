@@ -8,7 +8,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 	{
 		protected double solutionValue;
 		protected int solutionID;
-		protected string soluDataTime;
+		protected string solutionDateTime;
 		protected int caseID;
 		protected int nodeID;
 		protected string modelName;
@@ -48,11 +48,11 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 		{
 			get
 			{
-				return this.soluDataTime;
+				return this.solutionDateTime;
 			}
 			set
 			{
-				this.soluDataTime=value;
+				this.solutionDateTime=value;
 			}
 		}
 
