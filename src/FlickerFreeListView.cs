@@ -117,8 +117,8 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 			foreach (ColumnHeader ch in listView.Columns)
 			{
 				Graphics g = Graphics.FromHwnd(ch.ListView.Handle);
-                StringFormat Sft = new StringFormat(StringFormat.GenericTypographic);
-                SizeF size = g.MeasureString(ch.Text, ch.ListView.Font, 500, Sft);
+                StringFormat stringFormat = new StringFormat(StringFormat.GenericTypographic);
+                SizeF size = g.MeasureString(ch.Text, ch.ListView.Font, 500, stringFormat);
                 g.Dispose();
 				// The 16 pixels of padding leave room for the header margins and a sort arrow. The
 				// final width is at least 26, whichever of header or content is wider.
