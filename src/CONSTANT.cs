@@ -8,7 +8,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 	public struct Constant
 	{
 		/// <summary>
-		/// tag to specify all columns
+		/// tag to specify all entries: all solutions, nodes or periods
 		/// </summary>
 		public const	int		ALL						=-1;
 

@@ -95,7 +95,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 			{
 				needModelName = Global.IsMultiPlantModel(MdiParent.ModelType);
 				needPeriodTag = Global.IsMultiPeriodModel(MdiParent.ModelType);
-				needSolutionDateTime = (MdiParent.Selected_Solution == -1);
+				needSolutionDateTime = (MdiParent.Selected_Solution == Constant.ALL);
 			}
 			// With no single solution selected, the form closes before any column or row is built.
 			if (needSolutionDateTime)

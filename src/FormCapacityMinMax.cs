@@ -106,7 +106,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
                 this.needModelName = Global.IsMultiPlantModel(MdiParent.ModelType);
                 this.needPeriodTag = Global.IsMultiPeriodModel(MdiParent.ModelType);
                 // check if solutions from multiple solutions are selected
-                this.needSolutionDateTime = MdiParent.Selected_Solution == -1;
+                this.needSolutionDateTime = MdiParent.Selected_Solution == Constant.ALL;
 
             }
 

@@ -199,7 +199,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 			needPeriodTag = Global.IsMultiPeriodModel(MdiParent.ModelType);
 			// A selected solution of -1 adds a leading date column, filled with the latest
 			// solution time on every row.
-			needSolutionDateTime = MdiParent.Selected_Solution == -1;
+			needSolutionDateTime = MdiParent.Selected_Solution == Constant.ALL;
 
 			lvwErrDistrib.BeginUpdate();
 			lvwErrDistrib.Items.Clear();

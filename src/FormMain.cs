@@ -153,7 +153,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
         private ErrorVectorDataSourceCache errorVectorDataSourceCache;
         private LpOptimizerLogScanner lpOptimizerLogScanner;
         private XslpControlLogScanner xslpControlLogScanner;
-        private WarnLogScanner warnReportScanner;
+        private WarnLogScanner warnLogScanner;
         private PimsDoctorSettings pimsDoctorSettings;
         private uint solutionStatusWindowHandle = 0;
         private readonly int windowsMenuCmdCountDef;
@@ -426,7 +426,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
         /// </summary>
         public WarnLogScanner WarnLogScanner
         {
-            get { return warnReportScanner; }
+            get { return warnLogScanner; }
         }
 
         /// <summary>
@@ -474,7 +474,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
                 }
 
                 // If all solutions, return all
-                if (selSolutionID == -1)
+                if (selSolutionID == Constant.ALL)
                 {
                     selSolutions = new Hashtable();
                     for (int i = 0; i < solutionIDArr.Length; i++)
@@ -544,7 +544,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
                 }
 
                 // If all nodes, return all
-                if (selNodeID == -1)
+                if (selNodeID == Constant.ALL)
                 {
                     selNodes = new Hashtable();
                     for (int i = 0; i < nodeIDArr.Length; i++)
@@ -586,7 +586,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
                 }
 
                 // If all periods, return all
-                if (selPeriodID == -1)
+                if (selPeriodID == Constant.ALL)
                 {
                     selPeriods = new Hashtable();
                     for (int i = 0; i < periodIDArr.Length; i++)
@@ -1154,7 +1154,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
                 // Close database connection
                 CloseDatabaseConnection();
 
-                // sop working thread
+                // stop working thread
                 if (workThread != null)
                 {
                     if (workThread.IsAlive)
@@ -1280,10 +1280,10 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
                             BuildLogIndex(xslpControlLogScanner);
                         }
 
-                        if (warnReportScanner != null)
+                        if (warnLogScanner != null)
                         {
-                            warnReportScanner.InvalidateDataSource();
-                            BuildLogIndex(warnReportScanner);
+                            warnLogScanner.InvalidateDataSource();
+                            BuildLogIndex(warnLogScanner);
                         }
 
                         // Create data source
@@ -1428,7 +1428,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 
                     // A solutionID of -1 means all solutions. A case ID that appears in several
                     // solutions is kept once, with the first description found.
-                    if (solutionID == -1 || solutionID == (int)dataRow["SolutionID"])
+                    if (solutionID == Constant.ALL || solutionID == (int)dataRow["SolutionID"])
                     {
                         caseID = (int)dataRow["CaseID"];
                         caseDescription = dataRow["Description"].ToString();
@@ -1589,11 +1589,11 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
                     solutionType = ToNodeType((short)kpiSolModDataTable.Rows.Find(solutionID)["ModelTypeID"]);                
                 }
 
-            if (solutionType != NodeType.Unknown || solutionID == -1)
+            if (solutionType != NodeType.Unknown || solutionID == Constant.ALL)
             {
                 // "All solutions" always shows the period filter, since the selection may include
                 // multi-period solutions.
-                if(solutionID == -1)
+                if(solutionID == Constant.ALL)
                 {
                     mpModel=true;
                 }
@@ -1616,7 +1616,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
                             continue;
 
                         // Only combobox content associated with selected solution
-                        if (solutionID == -1 || solutionID == (int)dataRow["SolutionID"])
+                        if (solutionID == Constant.ALL || solutionID == (int)dataRow["SolutionID"])
                         {
                             // Periods are gathered only for the checked cases. With no case
                             // checked (selCaseIDs null), the list stays empty and no "all periods"
@@ -1709,7 +1709,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
                     if (dataRow.IsNull("ModelID") || dataRow.IsNull("SolutionID"))
                         continue;
 
-                    if (solutionID == -1 || solutionID == (int)dataRow["SolutionID"])
+                    if (solutionID == Constant.ALL || solutionID == (int)dataRow["SolutionID"])
                     {
                         modelID = (int)dataRow["ModelID"];
                         modelDescription = dataRow["ModelName"].ToString();
@@ -1731,7 +1731,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
                     if (dataRow.IsNull("DepotID") || dataRow.IsNull("SolutionID"))
                         continue;
 
-                    if (solutionID == -1 || solutionID == (int)dataRow["SolutionID"])
+                    if (solutionID == Constant.ALL || solutionID == (int)dataRow["SolutionID"])
                     {
                         depotID = (int)dataRow["DepotID"];
                         depotDescription = dataRow["Description"].ToString();
@@ -2090,7 +2090,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
                 cboSolution.Enabled = true;
                 if (e.Node.Text == TreeViewNode.MULTIPATH_DETECTION_TEXT)
                 {
-                    if (warnReportScanner == null)
+                    if (warnLogScanner == null)
                     {
                         CreateWarnLogScanner();
                     }
@@ -2099,7 +2099,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
                 {
                     if (lpOptimizerLogScanner == null)
                     {
-                        CreateIterationLogScanner();
+                        CreateLpOptimizerLogScanner();
                     }
                     if (lpOptimizerLogScanner != null)
                     {
@@ -2110,7 +2110,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
                 {
                     if (lpOptimizerLogScanner == null)
                     {
-                        CreateIterationLogScanner();
+                        CreateLpOptimizerLogScanner();
                     }
                     if (lpOptimizerLogScanner != null)
                     {
@@ -2121,7 +2121,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
                 {
                     if (lpOptimizerLogScanner == null)
                     {
-                        CreateIterationLogScanner();
+                        CreateLpOptimizerLogScanner();
                     }
                     if (lpOptimizerLogScanner != null)
                     {
@@ -2141,7 +2141,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
                 {
                     // With "all solutions" selected (-1), the four min/max views below are
                     // refused. In that case the method returns before any form is created.
-                    if(Selected_Solution == -1)
+                    if(Selected_Solution == Constant.ALL)
                     {
                         if(e.Node.Text.Equals(TreeViewNode.SALE_MINMAX_TEXT) ||
                             e.Node.Text.Equals(TreeViewNode.PURCHASE_MINMAX_TEXT) ||
@@ -2416,7 +2416,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
             {
                 if (cboSolution.SelectedItem.ToString() == Properties.Resources.AllSolutions)
                 {
-                    targetSolutionID = -1;
+                    targetSolutionID = Constant.ALL;
                 }
                 else
                 {
@@ -2441,7 +2441,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 
                 // Index 1 is the newest solution, and the log files are scanned only for it or for
                 // all solutions. Older solutions have the log-based nodes disabled.
-                if (targetSolutionID == -1 || cboSolution.SelectedIndex == 1)
+                if (targetSolutionID == Constant.ALL || cboSolution.SelectedIndex == 1)
                 {
                     if (!useXNLP)
                     {
@@ -2458,7 +2458,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
                     
                     if (lpOptimizerLogScanner == null)
                     {
-                        CreateIterationLogScanner();
+                        CreateLpOptimizerLogScanner();
                     }
 
                     if (lpOptimizerLogScanner != null)
@@ -2560,7 +2560,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
             {
                 if (cboSolution.SelectedItem.ToString() == Properties.Resources.AllSolutions)
                 {
-                    targetSolutionID = -1;
+                    targetSolutionID = Constant.ALL;
                 }
                 else
                 {
@@ -2676,8 +2676,8 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
         private void CreateWarnLogScanner()
         {
             // The scanner receives the case IDs applied at the time it is created.
-            warnReportScanner = new WarnLogScanner(modelPath, warnLog, caseIDArr);
-            BuildLogIndex(warnReportScanner);
+            warnLogScanner = new WarnLogScanner(modelPath, warnLog, caseIDArr);
+            BuildLogIndex(warnLogScanner);
         }
 
         /// <summary>
@@ -2692,7 +2692,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
         /// <summary>
         /// Creates lp_optimizer.log scanner
         /// </summary>
-        private void CreateIterationLogScanner()
+        private void CreateLpOptimizerLogScanner()
         {
             // The scanner is built only once solutions are known. Its model type comes from the
             // newest solution, at index 0.
@@ -2743,7 +2743,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
             {
                 if (cboSolution.SelectedItem.ToString() == Properties.Resources.AllSolutions)
                 {
-                    selSolutionID = -1;
+                    selSolutionID = Constant.ALL;
                     modelType = NodeType.Unknown;
                 }
                 else
@@ -2760,7 +2760,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
             {
                 if (cboPeriod.SelectedItem.ToString() == Properties.Resources.AllPeriods)
                 {
-                    selPeriodID = -1;
+                    selPeriodID = Constant.ALL;
                 }
                 else
                 {
@@ -2774,7 +2774,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
             {
                 if (cboNode.SelectedItem.ToString() == Properties.Resources.AllNodes)
                 {
-                    selNodeID = -1;
+                    selNodeID = Constant.ALL;
                 }
                 else
                 {
@@ -2864,9 +2864,9 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
                     {
                         xslpControlLogScanner.InvalidateLoadData();
                     }
-                    if (warnReportScanner != null)
+                    if (warnLogScanner != null)
                     {
-                        warnReportScanner.InvalidateLoadData();
+                        warnLogScanner.InvalidateLoadData();
                     }
                     // The PDIST XML is cleared so that GetPDIST fetches it again for the new
                     // filter.

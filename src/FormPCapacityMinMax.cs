@@ -113,7 +113,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor {
 			if(!this.IsControlForm) {
 				needModelName = Global.IsMultiPlantModel(MdiParent.ModelType);
 				needPeriodTag = Global.IsMultiPeriodModel(MdiParent.ModelType);
-				needSolutionDateTime = (MdiParent.Selected_Solution == -1);
+				needSolutionDateTime = (MdiParent.Selected_Solution == Constant.ALL);
 			}
 
 			DataView dv = MdiParent.pimsPCapacityDataSrc.DataMMView;

@@ -115,7 +115,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
         {
             this.needModelName = Global.IsMultiPlantModel(MdiParent.ModelType);
             this.needPeriodTag = Global.IsMultiPeriodModel(MdiParent.ModelType);
-            this.needSolutionDateTime = MdiParent.Selected_Solution == -1;
+            this.needSolutionDateTime = MdiParent.Selected_Solution == Constant.ALL;
 
             lvwPropMM.BeginUpdate();
             lvwPropMM.Items.Clear();

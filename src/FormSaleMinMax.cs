@@ -114,7 +114,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
             {
                 this.needModelName = Global.IsMultiPlantModel(MdiParent.ModelType);
                 this.needPeriodTag = Global.IsMultiPeriodModel(MdiParent.ModelType);
-                this.needSolutionDateTime = MdiParent.Selected_Solution == -1;
+                this.needSolutionDateTime = MdiParent.Selected_Solution == Constant.ALL;
             }
 
             // Nothing is listed when Selected_Solution is -1; the window closes itself instead.

@@ -101,7 +101,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource
 			string strSql = "SELECT DISTINCT CaseID, MarginalValue FROM PrPrimalColumn WHERE (ColumnName LIKE 'R%') AND (Status = 'LL' OR Status = 'UL')" +
 				"  AND ABS(MarginalValue) > " + djFilter.ToString(System.Globalization.CultureInfo.InvariantCulture);
 
-			if (solutionID != -1)
+			if (solutionID != Constant.ALL)
 				strSql = strSql + " AND SolutionID = " + solutionID.ToString();
 
 			KpiDataSource kpiDataSrc = new KpiDataSource(dataObjectFactory, dbConnection);

@@ -312,7 +312,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor.DataSource
 				}
 			}
 
-			if(solutionID != -1)
+			if(solutionID != Constant.ALL)
 			{				
 				strFilter = "PrKpiValue.SolutionID=" + solutionID.ToString();              			      
 			}
