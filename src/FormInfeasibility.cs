@@ -195,10 +195,10 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
         MdiParent.KpiCache.LoadData(solutions, selectedNodes, selectedPeriods, selectedCases);
       }
       // FPI selects first-pass results, OPI later-pass results.
-      kpiTag = "FPI";
+      kpiTag = Constant.KPI_FPI;
       if (bFirstPass == false)
       {
-        kpiTag = "OPI";
+        kpiTag = Constant.KPI_OPI;
       }
       MdiParent.KpiCache.GetKpiValues(kpiTag, out kpiValues, out reportOrders);
     }

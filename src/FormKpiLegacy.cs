@@ -149,22 +149,22 @@ namespace Belnelia.SupplyChain.PIMS.PimsDoctor
 			switch(this.Text)
 			{
 				case "Solution status":
-					parameterName = "STATUS";
+					parameterName = Constant.KPI_STATUS;
 					break;
 				case "Active penalties":
-					parameterName = "PENALTIES";
+					parameterName = Constant.KPI_PENALTIES;
 					break;
 				case "Streams out of balance":
-					parameterName = "SOB";
+					parameterName = Constant.KPI_SOB;
 					break;
 				case "Utilities out of balance":
-					parameterName = "UOB";
+					parameterName = Constant.KPI_UOB;
 					break;
 				case "First pass infeasibilities":
-					parameterName = "FPI";
+					parameterName = Constant.KPI_FPI;
 					break;
 				case "Other pass infeasibilities":
-					parameterName = "OPI";
+					parameterName = Constant.KPI_OPI;
 					break;
 				default:
 					parameterName = Constant.UNKNOWN_VALUE.ToString();
